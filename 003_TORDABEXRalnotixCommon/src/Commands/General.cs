@@ -26,9 +26,9 @@ namespace TORDABEX.Ralnotix.Common.Commands
 
         public static string Set_Clock(DateTime ahora)
         {
-            // Format is day/month/year 24-hour, e.g. 05/03/2024 14:07; "/" follows the current
-            // culture's date separator.
-            return CMD_CLOCK + "=" + ahora.ToString("dd/MM/yyyy HH:mm");
+            // Format is day/month/year 24-hour, e.g. 05/03/2024 14:07, always with "/" whatever
+            // the current culture's date separator.
+            return CMD_CLOCK + "=" + ahora.ToString("dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static string Get_PartAloc()

@@ -10,9 +10,8 @@ namespace TORDABEX.Ralnotix.Common.Commands
 
         public static string Get_TLog(DateTime dt)
         {
-            // Asks for log entries from this time, in the same culture-dependent format as
-            // Set_Clock.
-            return CMD_TLOG + "=" + dt.ToString("dd/MM/yyyy HH:mm");
+            // Asks for log entries from this time, in the same format as Set_Clock.
+            return CMD_TLOG + "=" + dt.ToString("dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static string Get_QLog(int q)

@@ -199,6 +199,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
                 // Set before disconnecting so Sock_ConexionTerminada does not restart the
                 // reconnect timer.
                 this.StopGeneral = true;
+                tmrReconectar.Stop();
                 sock.Disconnect();
                 if (SendingMessagesThread != null && SendingMessagesThread.IsAlive) SendingMessagesThread.Abort();
             }

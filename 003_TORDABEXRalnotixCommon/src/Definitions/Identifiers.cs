@@ -1,0 +1,134 @@
+using System;
+
+namespace TORDABEX.Ralnotix.Common.Definitions
+{
+    /// <summary>
+    /// Identificadores fijos del plug-in: su id, los tipos de elemento (panel, zona, partición,
+    /// salida y sus estados para los iconos) y las acciones de regla. No deben cambiar: los
+    /// elementos ya guardados los llevan.
+    /// </summary>
+    public static class Identifiers
+    {
+        public static readonly Guid ActivarSalidaItemId = new Guid("012f5bee-3194-5ae8-b04a-5872c1e99d2d");
+        public static readonly Guid AnularZonaItemId = new Guid("96f13608-791b-57dd-9f22-2f5feb12eddf");
+        public static readonly Guid ArmadoPerimetralItemId = new Guid("6a6263eb-b569-539d-bb1f-6dd42a1e5469");
+        public static readonly Guid ArmarParcialmenteParticionItemId = new Guid("c710fd59-3965-5075-8711-405351272bc5");
+        public static readonly Guid ArmarParticionItemId = new Guid("cb36664b-bde9-56a5-932e-817a42b9c866");
+        public static readonly Guid ArmarTodoItemId = new Guid("44660ba9-213c-54b6-84ef-2ea32ad3371c");
+        public static readonly Guid DesactivarSalidaItemId = new Guid("3031b9e1-8c78-5b3e-b256-54cc9ed40a47");
+        public static readonly Guid DesarmarParticionItemId = new Guid("82f65e07-3d1e-537f-ad16-5863f770e88a");
+        public static readonly Guid DesarmarTodoItemId = new Guid("2746f5be-2fa2-5d1d-9bd9-a76b48628a5c");
+        public static readonly Guid RalnotixOutputKind = new Guid("250316b3-09f5-5cf1-a5f1-db9050d1427d");
+        public static readonly Guid RalnotixOutputOffKind = new Guid("cb0ed761-4051-5af6-92fe-b539b6b28156");
+        public static readonly Guid RalnotixOutputOnKind = new Guid("34d9db11-c60a-54ba-b017-f3e0c261765a");
+        public static readonly Guid RalnotixOutputUnknownKind = new Guid("e8bb69f7-2129-5854-9fce-4ede305c31a5");
+        public static readonly Guid RalnotixPanelIntrusionKind = new Guid("2299fba0-144c-544a-bf15-9ee7bb9e32e7");
+        public static readonly Guid RalnotixPartitionArmedKind = new Guid("df64fb91-7fc4-5b28-9657-7d7186057c0c");
+        public static readonly Guid RalnotixPartitionArmedPartiallyKind = new Guid("21e0332b-6838-5eb0-9544-a4d3ffa41eee");
+        public static readonly Guid RalnotixPartitionInAlarmKind = new Guid("5676ad58-08d9-5c72-997c-84b115a204b9");
+        public static readonly Guid RalnotixPartitionInProgressKind = new Guid("84225905-f886-5d8b-8a75-e16424463048");
+        public static readonly Guid RalnotixPartitionKind = new Guid("18fed2e1-b7e7-5694-8639-7cfe4579a250");
+        public static readonly Guid RalnotixPartitionNotReadyKind = new Guid("6e3a20ef-2b5a-5589-8d9b-6392cff8469a");
+        public static readonly Guid RalnotixPartitionReadyKind = new Guid("511ed333-7103-5439-a240-c36c532503a0");
+        public static readonly Guid RalnotixPartitionTroubleKind = new Guid("0fae9daf-1ae1-5a11-b191-57050d137aac");
+        public static readonly Guid RalnotixPluginId = new Guid("3e57c656-27fe-5faa-830d-410d54874605");
+        public static readonly Guid RalnotixZoneFireArmedKind = new Guid("e2e8013f-e979-5d54-b848-99833f5815f7");
+        public static readonly Guid RalnotixZoneFireBypassedKind = new Guid("8ef01b50-0057-559c-8ce2-e9f4b8704f41");
+        public static readonly Guid RalnotixZoneFireInAlarmKind = new Guid("b30cc9e9-1c31-5a71-9808-8ae374fd22fc");
+        public static readonly Guid RalnotixZoneFireOpenKind = new Guid("1da73dd4-8313-53c8-bf75-d308d6647eae");
+        public static readonly Guid RalnotixZoneFireReadyKind = new Guid("a0a9858a-b056-5d7a-9ab3-67ed7127efc5");
+        public static readonly Guid RalnotixZoneFireTamperedKind = new Guid("987eb6e7-bc5c-582a-b6ef-6b17ddabdf82");
+        public static readonly Guid RalnotixZoneFireTroubleKind = new Guid("2946f707-3e9b-5fc7-a313-82370dc6baf4");
+        public static readonly Guid RalnotixZoneFireUnknownKind = new Guid("8bd77dd4-d969-58b1-b1ee-a15986f777e4");
+        public static readonly Guid RalnotixZoneGasArmedKind = new Guid("faf2a8e1-3136-5112-80f7-aa8107c05a7d");
+        public static readonly Guid RalnotixZoneGasBypassedKind = new Guid("c74a8cdb-5e51-5d4d-b0c1-7320698ceaee");
+        public static readonly Guid RalnotixZoneGasInAlarmKind = new Guid("5156261c-827f-5e91-9901-a8233499ad49");
+        public static readonly Guid RalnotixZoneGasOpenKind = new Guid("322de556-db5b-5e5b-93a4-84c57c05d09d");
+        public static readonly Guid RalnotixZoneGasReadyKind = new Guid("2630851a-7266-5f6a-9666-f8bb46df25a7");
+        public static readonly Guid RalnotixZoneGasTamperedKind = new Guid("ec2213b2-c904-5443-be0c-5bd1a728da58");
+        public static readonly Guid RalnotixZoneGasTroubleKind = new Guid("63141173-f725-5b41-9801-5943a6de1bfe");
+        public static readonly Guid RalnotixZoneGasUnknownKind = new Guid("dce399f0-881f-51cc-ba1b-f5607ca7fc38");
+        public static readonly Guid RalnotixZoneGenericArmedKind = new Guid("b824c775-7f80-56f2-913b-2c9667a8992b");
+        public static readonly Guid RalnotixZoneGenericBypassedKind = new Guid("fc4071fe-245b-5f2d-8f92-2533d0afdecb");
+        public static readonly Guid RalnotixZoneGenericInAlarmKind = new Guid("4367c271-cf42-5cda-abe4-86c8f1e0fb7c");
+        public static readonly Guid RalnotixZoneGenericOpenKind = new Guid("584cad60-0d3c-5273-9c1d-5b80f992bb05");
+        public static readonly Guid RalnotixZoneGenericReadyKind = new Guid("af5bf6ce-6452-5d50-b397-41ba1e25f2c7");
+        public static readonly Guid RalnotixZoneGenericTamperedKind = new Guid("1869c27c-c8b5-5408-a899-78f9d25d9579");
+        public static readonly Guid RalnotixZoneGenericTroubleKind = new Guid("27ba0c65-e88a-559e-8e6f-d8ad72ce9c53");
+        public static readonly Guid RalnotixZoneGenericUnknownKind = new Guid("31ca704f-6d25-55ff-90cd-3a9350e7c37d");
+        public static readonly Guid RalnotixZoneGlassBreakArmedKind = new Guid("0ff3925d-123e-5136-9144-c6cfc1bf3d56");
+        public static readonly Guid RalnotixZoneGlassBreakBypassedKind = new Guid("6c4a792e-0d87-58fc-b9f7-101ab9c31d31");
+        public static readonly Guid RalnotixZoneGlassBreakInAlarmKind = new Guid("92cbe2c3-d85c-5185-86a3-39855cf19391");
+        public static readonly Guid RalnotixZoneGlassBreakOpenKind = new Guid("5f6e863f-eb46-555b-845d-388b6621b856");
+        public static readonly Guid RalnotixZoneGlassBreakReadyKind = new Guid("83cfb471-939d-5f1f-ab32-8b425fbbdab8");
+        public static readonly Guid RalnotixZoneGlassBreakTamperedKind = new Guid("67f9876a-42b7-531f-841b-31a3a9c3f50b");
+        public static readonly Guid RalnotixZoneGlassBreakTroubleKind = new Guid("a58b677d-362c-5f79-8705-56f4c20f24c8");
+        public static readonly Guid RalnotixZoneGlassBreakUnknownKind = new Guid("5cc38fbe-0ce1-5032-84d6-cef83c7b755d");
+        public static readonly Guid RalnotixZoneKind = new Guid("643185fb-cce8-5227-bfdb-a82eeef33798");
+        public static readonly Guid RalnotixZoneLiquidArmedKind = new Guid("5151601d-1b79-562d-ad5f-c41c7f0ca385");
+        public static readonly Guid RalnotixZoneLiquidBypassedKind = new Guid("defe8b97-11a2-5b6f-8c90-add48295d474");
+        public static readonly Guid RalnotixZoneLiquidInAlarmKind = new Guid("dee0bd17-5f08-5168-a929-9d6de80d9bd2");
+        public static readonly Guid RalnotixZoneLiquidOpenKind = new Guid("a123219a-0961-59a5-8909-8e72d845ef6e");
+        public static readonly Guid RalnotixZoneLiquidReadyKind = new Guid("1a09795f-65dc-5a26-924b-6ce3363fe74b");
+        public static readonly Guid RalnotixZoneLiquidTamperedKind = new Guid("813ab094-c2ba-54fb-b599-9f08b09e907b");
+        public static readonly Guid RalnotixZoneLiquidTroubleKind = new Guid("fb0787ee-dfcc-5be6-b7ce-3d4852a79e3c");
+        public static readonly Guid RalnotixZoneLiquidUnknownKind = new Guid("e36cac5b-9fa7-5408-af30-c41a25022cc4");
+        public static readonly Guid RalnotixZoneMagneticArmedKind = new Guid("dce8fa52-d85b-55c3-8a4b-2c70b2db99c1");
+        public static readonly Guid RalnotixZoneMagneticBypassedKind = new Guid("3b9d07f6-7c3a-5f95-bf9d-e3c47d060cd3");
+        public static readonly Guid RalnotixZoneMagneticInAlarmKind = new Guid("96ca7aa5-c9ad-5970-a327-4507b5affe0a");
+        public static readonly Guid RalnotixZoneMagneticOpenKind = new Guid("f7ae0d68-afea-5b37-826f-95ef691a08a4");
+        public static readonly Guid RalnotixZoneMagneticReadyKind = new Guid("a9db29ea-4d6f-505a-a933-f4214795443b");
+        public static readonly Guid RalnotixZoneMagneticTamperedKind = new Guid("8c391431-71f0-5619-bcb3-a6e1959685f4");
+        public static readonly Guid RalnotixZoneMagneticTroubleKind = new Guid("df4e2bb2-e11a-51f6-8bee-b3826e78d60e");
+        public static readonly Guid RalnotixZoneMagneticUnknownKind = new Guid("19567f10-5248-58e6-bb88-a03a85436f7c");
+        public static readonly Guid RalnotixZoneP2PArmedKind = new Guid("cc9e8ed2-4023-5ce3-8b5b-6a2fcc315c30");
+        public static readonly Guid RalnotixZoneP2PBypassedKind = new Guid("4bce4f4b-96a4-5c65-88d4-999ae906afe9");
+        public static readonly Guid RalnotixZoneP2PInAlarmKind = new Guid("4d650c71-4a38-5689-ad1e-04d4dc19b1d3");
+        public static readonly Guid RalnotixZoneP2POpenKind = new Guid("acfd4f92-150a-5402-b0b2-a40de4ba2f0b");
+        public static readonly Guid RalnotixZoneP2PReadyKind = new Guid("a7aed460-1a37-5990-b8c6-98f8eb282e21");
+        public static readonly Guid RalnotixZoneP2PTamperedKind = new Guid("e0c3f57a-ed6c-59af-b8df-187ac0277171");
+        public static readonly Guid RalnotixZoneP2PTroubleKind = new Guid("687b5d7f-81ee-5f9d-b39f-83bd8f1af9e7");
+        public static readonly Guid RalnotixZoneP2PUnknownKind = new Guid("29a0fdcb-569b-5460-b134-5ade0a19ee95");
+        public static readonly Guid RalnotixZonePanicArmedKind = new Guid("31447f35-f62b-5a0e-8253-34072267395f");
+        public static readonly Guid RalnotixZonePanicBypassedKind = new Guid("2b055938-1b2e-53a9-941a-002c884d6df9");
+        public static readonly Guid RalnotixZonePanicInAlarmKind = new Guid("ea839573-a50c-59a2-b552-0a28620597c5");
+        public static readonly Guid RalnotixZonePanicOpenKind = new Guid("b54bf93f-62c8-5119-ad1c-e462bffe2489");
+        public static readonly Guid RalnotixZonePanicReadyKind = new Guid("85ea640a-9407-5151-a3af-dd706f547382");
+        public static readonly Guid RalnotixZonePanicTamperedKind = new Guid("abcb1b48-d41c-5a17-9212-acb93ea0b5ec");
+        public static readonly Guid RalnotixZonePanicTroubleKind = new Guid("1523ac5d-06e5-5cf0-8032-6ab0946f5351");
+        public static readonly Guid RalnotixZonePanicUnknownKind = new Guid("71799132-1081-5122-9659-3925e285e505");
+        public static readonly Guid RalnotixZoneSeismicArmedKind = new Guid("ac6ea521-ee0a-520b-bad2-034c0a5fc4d7");
+        public static readonly Guid RalnotixZoneSeismicBypassedKind = new Guid("425e02de-b249-5492-9fc6-b27bea57c9c4");
+        public static readonly Guid RalnotixZoneSeismicInAlarmKind = new Guid("1a99bab0-0538-545c-9c67-641bd8a136c7");
+        public static readonly Guid RalnotixZoneSeismicOpenKind = new Guid("a35e432c-0483-5a3d-9109-740860c254c5");
+        public static readonly Guid RalnotixZoneSeismicReadyKind = new Guid("a9510312-6318-5a85-87be-a06aa6322cd0");
+        public static readonly Guid RalnotixZoneSeismicTamperedKind = new Guid("d3eba027-a02f-5d13-828c-d7d9f8bb79dc");
+        public static readonly Guid RalnotixZoneSeismicTroubleKind = new Guid("ea1ea03a-29b3-5c7e-a168-ace956c9c8e6");
+        public static readonly Guid RalnotixZoneSeismicUnknownKind = new Guid("998c6a04-a5d2-53b2-b8a3-e0bfd310bd6b");
+        public static readonly Guid RalnotixZoneTechnicalArmedKind = new Guid("40415eba-a709-57f8-a534-66bf00bec01a");
+        public static readonly Guid RalnotixZoneTechnicalBypassedKind = new Guid("99d6c25b-3af3-5d6d-9371-8efddc991396");
+        public static readonly Guid RalnotixZoneTechnicalInAlarmKind = new Guid("e445a1b9-ab84-5618-91d8-dcbe7f68e508");
+        public static readonly Guid RalnotixZoneTechnicalOpenKind = new Guid("20047b06-33a5-5544-90ba-fb9fa54a5d7c");
+        public static readonly Guid RalnotixZoneTechnicalReadyKind = new Guid("2c91b644-0b72-5bb6-b3eb-91a3bfabc66f");
+        public static readonly Guid RalnotixZoneTechnicalTamperedKind = new Guid("5ed589ee-6fe5-5190-83ea-54680c769e15");
+        public static readonly Guid RalnotixZoneTechnicalTroubleKind = new Guid("2e519599-98b4-5bf6-a1ba-701b1b294df1");
+        public static readonly Guid RalnotixZoneTechnicalUnknownKind = new Guid("1ad8d2cb-9f0d-5378-8cf0-c76dbe694423");
+        public static readonly Guid RalnotixZoneTemperatureArmedKind = new Guid("69f34472-ea75-53fc-a92a-b8fbf53b5449");
+        public static readonly Guid RalnotixZoneTemperatureBypassedKind = new Guid("ba580f4e-58fd-5140-a3fd-9a7a10bd9287");
+        public static readonly Guid RalnotixZoneTemperatureInAlarmKind = new Guid("3430dfa4-bf4c-52ec-8b70-0bbe7a691ef9");
+        public static readonly Guid RalnotixZoneTemperatureOpenKind = new Guid("7d522afb-d5e5-5e21-81ef-471a03b8ae19");
+        public static readonly Guid RalnotixZoneTemperatureReadyKind = new Guid("658f2071-8bae-5519-a3ba-679bbe85a250");
+        public static readonly Guid RalnotixZoneTemperatureTamperedKind = new Guid("17ebcd56-de3b-5d95-8695-fffd262124a6");
+        public static readonly Guid RalnotixZoneTemperatureTroubleKind = new Guid("301e1557-8089-59b4-900f-d43bc5c0e22b");
+        public static readonly Guid RalnotixZoneTemperatureUnknownKind = new Guid("6933bafe-5b75-51e6-a44b-be935fc673ba");
+        public static readonly Guid RalnotixZoneVolumetricArmedKind = new Guid("6ef41058-7eab-5e36-abc8-6679fedf0ec0");
+        public static readonly Guid RalnotixZoneVolumetricBypassedKind = new Guid("2548f2c6-8d56-5f89-b78a-47dc0ea6ffb7");
+        public static readonly Guid RalnotixZoneVolumetricInAlarmKind = new Guid("ce8455a4-5240-56eb-869e-2dc69b44dfc4");
+        public static readonly Guid RalnotixZoneVolumetricOpenKind = new Guid("6d3990e7-e9cb-59c4-a1d7-a279d6e367b6");
+        public static readonly Guid RalnotixZoneVolumetricReadyKind = new Guid("7a06b198-043f-5770-a685-522e47733d79");
+        public static readonly Guid RalnotixZoneVolumetricTamperedKind = new Guid("8dc3350c-2868-594b-8604-95b846644796");
+        public static readonly Guid RalnotixZoneVolumetricTroubleKind = new Guid("27b29f04-45f2-5deb-a1fa-c9e9cb176904");
+        public static readonly Guid RalnotixZoneVolumetricUnknownKind = new Guid("2199b21c-6cb0-55cb-aecf-ecc622c69cf8");
+        public static readonly Guid RestablecerZonaItemId = new Guid("fcf8f75d-f9ea-5778-b2b9-9750b5812bd0");
+    }
+}
