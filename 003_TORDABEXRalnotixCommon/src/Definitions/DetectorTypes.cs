@@ -17,5 +17,7 @@ namespace TORDABEX.Ralnotix.Common.Definitions
         P2P = 9,
         Technical = 10,
         Temperature = 11,
+        // Names under which RalnotixIconManager reads the same types.
+        Magnetic = MagneticContact, Panic = PanicButton,
     }
 }

@@ -12,6 +12,9 @@ namespace TORDABEX.Ralnotix.Common.Definitions
         Bypassed = 4,
         Open = 5,
         Tamper = 6,
-        Trouble = 7
+        Trouble = 7,
+        // Names under which RalnotixIconManager and ZalraLiaBackgroundPlugin read the same states.
+        InAlarm = Alarmed, Tampered = Tamper,
+        UNKNOWN = Unknown, READY = Ready, ARMED = Armed, INALARM = Alarmed, BYPASSED = Bypassed, OPEN = Open, TAMPER = Tamper, TROUBLE = Trouble
     }
 }
