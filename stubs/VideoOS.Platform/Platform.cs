@@ -122,9 +122,23 @@ namespace VideoOS.Platform
             return Where((p, i) => i.FQID.Kind == kind && i.FQID.ObjectId == objectId).FirstOrDefault();
         }
 
+        /// <summary>
+        /// As the host does, the items of a kind come as children of one top-level item of the site.
+        /// </summary>
         public List<Item> GetItemsByKind(Guid kind)
         {
-            return Where((p, i) => i.FQID.Kind == kind);
+            return new List<Item> { new SiteFolder(kind) };
+        }
+
+        private class SiteFolder : Item
+        {
+            public SiteFolder(Guid kind)
+                : base(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, EnvironmentManager.Instance.MasterSite.FQID.ObjectId, EnvironmentManager.Instance.MasterSite.Name, FolderType.SystemDefined, kind) { }
+
+            public override List<Item> GetChildren()
+            {
+                return Instance.Where((p, i) => i.FQID.Kind == FQID.Kind);
+            }
         }
 
         public void SaveItemConfiguration(Guid pluginId, Item item)

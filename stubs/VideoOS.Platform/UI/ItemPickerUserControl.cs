@@ -44,7 +44,9 @@ namespace VideoOS.Platform.UI
             set
             {
                 List<Item> seleccionados = ItemsSelected;
-                itemsToSelectFrom = (value ?? new List<Item>()).Where(i => KindFilter.Count == 0 || KindFilter.Contains(i.FQID.Kind)).ToList();
+                // Folders (FolderType other than No) are opened: their children are offered.
+                itemsToSelectFrom = (value ?? new List<Item>()).SelectMany(i => i.FQID.FolderType == FolderType.No ? new List<Item> { i } : i.GetChildren())
+                    .Where(i => KindFilter.Count == 0 || KindFilter.Contains(i.FQID.Kind)).ToList();
                 ItemsSelected = seleccionados;
             }
         }
