@@ -62,6 +62,8 @@ namespace RalnotixPanel
         public string EstadoZona(int z) { lock (locker) return LetrasZona(z); }
         public string EstadoSalida(int o) { lock (locker) return salidas[o][1]; }
         public List<string> Log { get { lock (locker) return log.ToList(); } }
+        /// <summary>Open connections whose session is logged in.</summary>
+        public int Sesiones { get { lock (locker) return conexiones.Count(c => c.Sesion); } }
 
         /// <summary>
         /// What happens at the premises: "open z", "close z", "fault L", "clear L" (a technical letter).

@@ -963,6 +963,7 @@ namespace ZalraLia.Background
                                 FolderType.No,
                                 ZalraLiaDefinition.ZalraLiaZoneKind);
                                 newZoneItem.MapIconKey = zoneItem.MapIconKey;
+                                newZoneItem.Enabled = zoneItem.Enabled;
                                 Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newZoneItem);
                                 Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, zoneItem);
                                 Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreZonaRecibido - Hemos guardado la configuracion SaveItem()", 2);
@@ -1021,6 +1022,7 @@ namespace ZalraLia.Background
                                 FolderType.No,
                                 ZalraLiaDefinition.ZalraLiaPartitionKind);
                                 newPartitionItem.MapIconKey = ZalraLiaDefinition.ZalraLiaPartitionKind;
+                                newPartitionItem.Enabled = partitionItem.Enabled;
                                 Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newPartitionItem);
                                 Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, partitionItem);
                                 Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreParticionRecibido - Hemos guardado la configuracion SaveItem()", 2);
@@ -1079,6 +1081,7 @@ namespace ZalraLia.Background
                                 FolderType.No,
                                 ZalraLiaDefinition.ZalraLiaOutputKind);
                                 newOutputItem.MapIconKey = Identifiers.RalnotixOutputUnknownKind;
+                                newOutputItem.Enabled = partitionItem.Enabled;
                                 Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newOutputItem);
                                 Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, partitionItem);
                                 Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreSalidaRecibido - Hemos guardado la configuracion SaveItem()", 2);
