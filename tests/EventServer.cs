@@ -97,7 +97,7 @@ namespace ZalraLia.Tests
 
         public virtual void Dispose()
         {
-            try { fondo.Close(); } catch (NullReferenceException) { } // not started
+            fondo.Close();
             EventServerControl.Instance.ItemStatusChangedEvent -= Estado;
             foreach (object r in receptores) EnvironmentManager.Instance.UnRegisterReceiver(r);
             foreach (object f in filtros) bus.UnRegisterCommunicationFilter(f);

@@ -335,6 +335,8 @@ namespace ZalraLia.Background
         // Close - Para poder desregistrar filtros.
         public override void Close()
         {
+            // Without a licence Init registered nothing and connected no panel.
+            if (_messageCommunication == null) return;
             EnvironmentManager.Instance.UnRegisterReceiver(_panelConfigChangedObject);
 
             _messageCommunication.UnRegisterCommunicationFilter(_SC_PedirDatosPanelesMsgRec);
