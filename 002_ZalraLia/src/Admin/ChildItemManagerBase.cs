@@ -55,15 +55,60 @@ namespace ZalraLia.Admin
             return null;
         }
 
+        #region Detail control
+
+        protected UserControl _userControl;
+
+        /// <summary>The kind's detail control, with its ConfigurationChangedByUser hooked.</summary>
+        protected abstract UserControl NewDetailControl();
+        protected abstract void FillContent(Item item);
+        protected abstract void ClearContent();
+        protected abstract void UpdateItem(Item item);
+        protected abstract string DisplayName { get; set; }
+
+        public override UserControl GenerateDetailUserControl()
+        {
+            _userControl = NewDetailControl();
+            return _userControl;
+        }
+
+        public override void ReleaseUserControl()
+        {
+            _userControl = null;
+        }
+
         public override void FillUserControl(Item item)
         {
             _item = item;
+            if (_userControl != null) FillContent(item);
         }
 
         public override void ClearUserControl()
         {
             _item = null;
+            if (_userControl != null) ClearContent();
         }
+
+        public override bool ValidateAndSaveUserControl()
+        {
+            if (_item == null || _userControl == null) return true;
+            UpdateItem(_item);
+            _item.Enabled = _item.Properties.ContainsKey("Enabled") && _item.Properties["Enabled"] == "Yes";
+            Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, _item);
+            return true;
+        }
+
+        public override string GetItemName()
+        {
+            return _userControl != null ? DisplayName : "";
+        }
+
+        public override void SetItemName(string name)
+        {
+            if (_userControl != null) DisplayName = name;
+        }
+
+        #endregion
 
         public override List<Item> GetItems()
         {
@@ -91,12 +136,6 @@ namespace ZalraLia.Admin
         public override void DeleteItem(Item item)
         {
             if (item != null) Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, item);
-        }
-
-        protected void Save()
-        {
-            _item.Enabled = _item.Properties.ContainsKey("Enabled") && _item.Properties["Enabled"] == "Yes";
-            Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, _item);
         }
 
         public override string GetItemStatusDetails(Item item, string language)

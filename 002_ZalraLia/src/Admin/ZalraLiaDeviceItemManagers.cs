@@ -10,55 +10,24 @@ namespace ZalraLia.Admin
     /// </summary>
     public abstract class ZalraLiaDeviceItemManager : ChildItemManagerBase
     {
-        private ZalraLiaDeviceUserControl _userControl;
-
         protected ZalraLiaDeviceItemManager(Guid kind) : base(kind) { }
 
         protected abstract string LabelName { get; }
         protected abstract string KindName { get; }
 
-        public override UserControl GenerateDetailUserControl()
+        private ZalraLiaDeviceUserControl DeviceControl { get { return (ZalraLiaDeviceUserControl)_userControl; } }
+
+        protected override UserControl NewDetailControl()
         {
-            _userControl = new ZalraLiaDeviceUserControl(LabelName, KindName);
-            _userControl.ConfigurationChangedByUser += new EventHandler(ConfigurationChangedByUserHandler);
-            return _userControl;
+            ZalraLiaDeviceUserControl control = new ZalraLiaDeviceUserControl(LabelName, KindName);
+            control.ConfigurationChangedByUser += new EventHandler(ConfigurationChangedByUserHandler);
+            return control;
         }
 
-        public override void ReleaseUserControl()
-        {
-            if (_userControl != null) _userControl.ConfigurationChangedByUser -= new EventHandler(ConfigurationChangedByUserHandler);
-            _userControl = null;
-        }
-
-        public override void FillUserControl(Item item)
-        {
-            base.FillUserControl(item);
-            _userControl?.FillContent(item);
-        }
-
-        public override void ClearUserControl()
-        {
-            base.ClearUserControl();
-            _userControl?.ClearContent();
-        }
-
-        public override bool ValidateAndSaveUserControl()
-        {
-            if (_item == null || _userControl == null) return true;
-            _userControl.UpdateItem(_item);
-            Save();
-            return true;
-        }
-
-        public override string GetItemName()
-        {
-            return _userControl?.DisplayName ?? "";
-        }
-
-        public override void SetItemName(string name)
-        {
-            if (_userControl != null) _userControl.DisplayName = name;
-        }
+        protected override void FillContent(Item item) { DeviceControl.FillContent(item); }
+        protected override void ClearContent() { DeviceControl.ClearContent(); }
+        protected override void UpdateItem(Item item) { DeviceControl.UpdateItem(item); }
+        protected override string DisplayName { get { return DeviceControl.DisplayName; } set { DeviceControl.DisplayName = value; } }
     }
 
     public class ZalraLiaPartitionItemManager : ZalraLiaDeviceItemManager
