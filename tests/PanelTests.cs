@@ -127,6 +127,32 @@ namespace ZalraLia.Tests
         }
 
         [Fact]
+        public void PanelDownAtTheStartIsInitializedWhenTheLinkComesBack()
+        {
+            central.Stop();
+            System.Net.Sockets.TcpListener libre = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            libre.Start();
+            int puerto = ((System.Net.IPEndPoint)libre.LocalEndpoint).Port;
+            libre.Stop();
+            panel = new IntrusionPanel("Panel", "127.0.0.1", puerto.ToString(), "9999", "1234", 0xa001);
+            panel.NuevaZona += (s, e) => { lock (eventos) eventos.Add(e); };
+            Assert.False(panel.ConnectToPanel());
+            CentralSimulada tarde = new CentralSimulada("127.0.0.1", puerto, 9999, "1234", Config.Panel);
+            tarde.Start();
+            try
+            {
+                Assert.True(Esperar.Hasta(() => De<NuevaZonaEventArgs>().Length == 3, 25));
+                Assert.True(Esperar.Hasta(() => tarde.Sesiones == 1));
+            }
+            finally
+            {
+                panel.Desconectar();
+                panel = null;
+                tarde.Stop();
+            }
+        }
+
+        [Fact]
         public void WrongRemoteAccessCodeRaisesErrorOcurrido()
         {
             Conectar("0000");

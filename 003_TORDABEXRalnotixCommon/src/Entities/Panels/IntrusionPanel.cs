@@ -22,6 +22,7 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
         private readonly string codigoAccesoRemoto;
         private readonly int puerto;
         private string alarmasTecnicas = "";
+        private volatile bool conectando;
 
         public string Nombre { get; private set; }
         public string DireccionIP { get; private set; }
@@ -67,7 +68,15 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
         /// </summary>
         public bool ConnectToPanel()
         {
-            if (!mm.ConnectToPanel(DireccionIP, puerto)) return false;
+            conectando = true;
+            bool conectado = mm.ConnectToPanel(DireccionIP, puerto);
+            conectando = false;
+            if (conectado) Inicializar();
+            return conectado;
+        }
+
+        private void Inicializar()
+        {
             IniciarSesion();
             mm.PanelInitialized = true;
             EnviarMensaje(Conexion.Get_PanelConf(), true);
@@ -75,7 +84,6 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
             EnviarMensaje(General.Get_ZoneAloc(), true);
             EnviarMensaje(General.Get_UoCaloc(), true);
             EnviarMensaje(Estados.Get_SystemStatus(), true);
-            return true;
         }
 
         private void IniciarSesion()
@@ -86,11 +94,16 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
 
         /// <summary>
         /// Tras una reconexión MessageManager ya ha encolado LCL: se repite el inicio de sesión y se
-        /// vuelven a leer los estados.
+        /// vuelven a leer los estados. Si la central no respondía al conectar, se inicializa ahora.
         /// </summary>
         private void Mm_ConnectionEstablished(object sender, EventArgs e)
         {
-            if (!mm.PanelInitialized) return;
+            if (conectando) return;
+            if (!mm.PanelInitialized)
+            {
+                Inicializar();
+                return;
+            }
             IniciarSesion();
             LaunchGetStatus();
         }
