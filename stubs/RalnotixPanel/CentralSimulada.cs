@@ -18,7 +18,7 @@ namespace RalnotixPanel
     {
         private class Zona { public string Etiqueta = ""; public List<int> Particiones = new List<int>(); public bool Abierta, Anulada, Alarma; }
         private class Particion { public string Etiqueta = ""; public char Armado = ' '; public bool Alarma; }
-        private class Conexion { public TcpClient Cliente; public NetworkStream Flujo; public API Api; public bool Sesion; }
+        private class Conexion { public TcpClient Cliente; public NetworkStream Flujo; public API Api; public bool Sesion; public volatile bool Colgar; public Thread Lector; }
 
         private const string FORMATO_FECHA = "dd/MM/yyyy HH:mm";
         private readonly object locker = new object();
@@ -107,21 +107,32 @@ namespace RalnotixPanel
         public void Start()
         {
             listener.Start();
-            new Thread(Aceptar) { IsBackground = true }.Start();
+            aceptador = new Thread(Aceptar) { IsBackground = true };
+            aceptador.Start();
         }
 
+        /// <summary>
+        /// Stops listening and closes every connection. The threads are never blocked in a socket
+        /// call: they poll and end by themselves, and the sockets are closed after them.
+        /// </summary>
         public void Stop()
         {
             parada = true;
+            aceptador?.Join(2000);
+            Colgar();
             listener.Stop();
-            lock (locker) foreach (Conexion c in conexiones.ToList()) c.Cliente.Close();
         }
 
         /// <summary>Closes the open connections, as a panel that drops the line.</summary>
         public void Colgar()
         {
-            lock (locker) foreach (Conexion c in conexiones.ToList()) c.Cliente.Close();
+            List<Conexion> abiertas;
+            lock (locker) abiertas = conexiones.ToList();
+            foreach (Conexion c in abiertas) c.Colgar = true;
+            foreach (Conexion c in abiertas) c.Lector.Join(2000);
         }
+
+        private Thread aceptador;
 
         private void Aceptar()
         {
@@ -129,12 +140,14 @@ namespace RalnotixPanel
             {
                 try
                 {
+                    if (!listener.Pending()) { Thread.Sleep(20); continue; }
                     TcpClient cliente = listener.AcceptTcpClient();
                     API api = new API();
                     api.InicializarScramBuf(idPanel);
                     Conexion c = new Conexion() { Cliente = cliente, Flujo = cliente.GetStream(), Api = api };
+                    c.Lector = new Thread(() => Leer(c)) { IsBackground = true };
                     lock (locker) conexiones.Add(c);
-                    new Thread(() => Leer(c)) { IsBackground = true }.Start();
+                    c.Lector.Start();
                 }
                 catch (Exception) { }
             }
@@ -145,9 +158,11 @@ namespace RalnotixPanel
             byte[] buffer = new byte[1536];
             try
             {
-                int k;
-                while ((k = c.Flujo.Read(buffer, 0, buffer.Length)) > 0)
+                int k = 1;
+                while (!c.Colgar && k > 0)
                 {
+                    if (!c.Cliente.Client.Poll(20000, SelectMode.SelectRead)) continue;
+                    if ((k = c.Flujo.Read(buffer, 0, buffer.Length)) == 0) break;
                     byte[] leidos = buffer.Take(k).ToArray();
                     bool cifrado = leidos.Length > 1 && leidos[1] == API.CIFRADO;
                     foreach (string mensaje in c.Api.BytesRecibidosToString(leidos).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
