@@ -96,8 +96,8 @@ namespace ZalraLia.Tests
             Assert.True(Esperar.Hasta(() => De<EstadoZonaEventArgs>().Any(e => e.Zona == 1 && e.Estado == "Z_IN_ALARM")));
             Assert.True(Esperar.Hasta(() => De<EstadoParticionesEventArgs>().Any(e => e.Particion == 1 && e.Estado == "P_IN_ALARM" && e.Nueva)));
             central.Ejecutar("open 3"); // partition 2 is disarmed: no alarm
-            Assert.True(Esperar.Hasta(() => panel.Zonas[3].Status == Zone.STATUS.OPEN));
-            Assert.Equal(Partition.STATUS.NOT_READY, panel.Particiones[2].Status);
+            Assert.True(Esperar.Hasta(() => panel.Particiones[2].Status == Partition.STATUS.NOT_READY));
+            Assert.Equal(Zone.STATUS.OPEN, panel.Zonas[3].Status);
         }
 
         [Fact]
