@@ -26,11 +26,9 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
 
         public string Nombre { get; private set; }
         public string DireccionIP { get; private set; }
-        public string IdPanel { get; private set; }
         public Constants.PanelType TipoPanel { get; private set; }
         public string LocalIP { get { return mm.localIPAddress; } }
         public int LocalPort { get { return mm.localPort; } }
-        public DateTime? Reloj { get; private set; }
 
         public Dictionary<int, Partition> Particiones { get; } = new Dictionary<int, Partition>();
         public Dictionary<int, Zone> Zonas { get; } = new Dictionary<int, Zone>();
@@ -46,7 +44,6 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
         {
             Nombre = nombre;
             DireccionIP = ip;
-            IdPanel = idPanel;
             this.puerto = int.Parse(puerto);
             this.codigoAccesoRemoto = codigoAccesoRemoto;
             TipoPanel = Constants.PanelType.Unknown;
@@ -238,11 +235,6 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
             else if (Numero(nombre, Estados.CMD_PARTITION_STATUS, out numero)) EstadoParticionRecibido(numero, valor);
             else if (Numero(nombre, Estados.CMD_ZONE_STATUS, out numero)) EstadoZonaRecibido(numero, valor);
             else if (Numero(nombre, Estados.CMD_OUTPUT_STATUS, out numero)) EstadoSalidaRecibido(numero, valor);
-            else if (nombre == General.CMD_CLOCK)
-            {
-                DateTime reloj;
-                if (DateTime.TryParseExact(valor, "dd/MM/yyyy HH:mm", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out reloj)) Reloj = reloj;
-            }
             else if (nombre == "LOG") OnEventoLog(new EventoLogEventArgs() { evento = valor });
         }
 
