@@ -47,10 +47,7 @@ namespace QLicense
     {
         public enum FormatType
         {
-            String,
-            Date,
-            DateTime,
-            EnumDescription
+            String
         }
 
         public bool ShowInLicenseInfo { get; private set; }

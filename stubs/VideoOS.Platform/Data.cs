@@ -51,7 +51,7 @@ namespace VideoOS.Platform.Data
 
 namespace VideoOS.Platform.Proxy.Alarm
 {
-    public enum Operator { Equal, NotEqual }
+    public enum Operator { Equal }
     public enum Target { SourceName, EventTimestamp }
     public enum Order { Ascending, Descending }
 

@@ -11,7 +11,6 @@ namespace VideoOS.Platform.Messaging
     public class Message
     {
         public Message(string messageId) { MessageId = messageId; }
-        public Message(string messageId, object data) : this(messageId) { Data = data; }
 
         public string MessageId { get; private set; }
         public object Data { get; set; }

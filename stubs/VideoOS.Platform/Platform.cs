@@ -10,8 +10,8 @@ using VideoOS.Platform.Messaging;
 namespace VideoOS.Platform
 {
     public enum EnvironmentType { Standalone, Service, Administration, SmartClient }
-    public enum Category { Unknown, AccessControl, VideoIn, Server }
-    public enum ItemsAllowed { None, One, Many }
+    public enum Category { Unknown, AccessControl }
+    public enum ItemsAllowed { None, Many }
     public enum FolderType { No, SystemDefined, UserDefined }
 
     public static class Kind
@@ -44,7 +44,6 @@ namespace VideoOS.Platform
 
     public class Item
     {
-        public Item() { FQID = new FQID(); }
         public Item(FQID fqid, string name) { FQID = fqid; Name = name; }
         public Item(ServerId serverId, Guid parentId, Guid objectId, string name, FolderType folderType, Guid kind)
             : this(new FQID(serverId, parentId, objectId, folderType, kind), name) { }

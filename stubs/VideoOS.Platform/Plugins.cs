@@ -117,7 +117,7 @@ namespace VideoOS.Platform.Admin
 
         public ItemNode(Guid kind, Guid parentKind, string name, Image image, string namePlural, Image imagePlural, Category category, bool includeInExport, ItemsAllowed itemsAllowed, ItemManager itemManager, List<ItemNode> children, Func<Item, bool> placementHint)
         {
-            Kind = kind; ParentKind = parentKind; Name = name; Image = image; NamePlural = namePlural; ImagePlural = imagePlural;
+            Kind = kind; ParentKind = parentKind; Name = name; Image = image; NamePlural = namePlural;
             Category = category; ItemsAllowed = itemsAllowed; ItemManager = itemManager; Children = children ?? new List<ItemNode>();
         }
 
@@ -126,7 +126,6 @@ namespace VideoOS.Platform.Admin
         public string Name { get; private set; }
         public Image Image { get; private set; }
         public string NamePlural { get; private set; }
-        public Image ImagePlural { get; private set; }
         public Category Category { get; private set; }
         public ItemsAllowed ItemsAllowed { get; private set; }
         public ItemManager ItemManager { get; private set; }

@@ -36,7 +36,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
             }
         }
 
-        public static ushort CalcularCRC(byte[] datos)
+        private static ushort CalcularCRC(byte[] datos)
         {
             ushort crc = 0xFFFF;
             foreach (byte b in datos)
