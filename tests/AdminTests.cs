@@ -70,10 +70,20 @@ namespace ZalraLia.Tests
         }
 
         [Fact]
+        public void NewPanelItemIsNotConnectedAndLeavesTheOtherPanelsEvents()
+        {
+            Arrancar();
+            Assert.NotNull(Manager(ZalraLiaDefinition.ZalraLiaPanelIntrusionKind).CreateItem(null, NuevoPanel().FQID));
+            bus.TransmitMessage(new Message(ZalraLiaDefinition.SC_EnviarComando) { Data = "ARM|" + ip + "|1" }, null, null, null);
+            Assert.True(Esperar.Hasta(() => central.EstadoParticion(1) == "A"));
+            central.Ejecutar("open 1");
+            Assert.True(Esperar.Hasta(() => Eventos().Any(e => e.EventHeader.Message == Events.ZONA_ALARMA)));
+        }
+
+        [Fact]
         public void ZoneControlKeepsTypeModelAlarmsAndCameras()
         {
-            Item camara = new Item(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, Guid.NewGuid(), "Camera 1", FolderType.No, Kind.Camera);
-            Configuration.Instance.SaveItemConfiguration(Guid.NewGuid(), camara);
+            Item camara = NuevaCamara();
             Arrancar();
             Item zona = Hijo("Z001");
             ItemManager manager = Manager(ZalraLiaDefinition.ZalraLiaZoneKind);
@@ -92,6 +102,8 @@ namespace ZalraLia.Tests
                 Assert.True(manager.ValidateAndSaveUserControl());
             }
             Assert.Equal("MagneticContact", zona.Properties["DeviceType"]);
+            central.Ejecutar("open 1");
+            Assert.True(Esperar.Hasta(() => zona.MapIconKey == Identifiers.RalnotixZoneMagneticOpenKind));
             Assert.Equal("Door", zona.Properties["ModelType"]);
             Assert.Equal("True", zona.Properties["RaiseAlarms"]);
             Assert.Equal("True", zona.Properties["ShowCameras"]);

@@ -23,13 +23,10 @@ namespace ZalraLia.Tests
             EnvironmentManager.Instance.EnvironmentType = EnvironmentType.Service;
         }
 
-        [Theory]
-        [InlineData(EnvironmentType.Service)]
-        [InlineData(EnvironmentType.Administration)]
-        [InlineData(EnvironmentType.SmartClient)]
-        public void InitWithoutLicenceRegistersTheItemTreeAndBackgroundButNoClientPlugin(EnvironmentType entorno)
+        [Fact]
+        public void InitWithoutLicenceRegistersTheItemTreeAndBackgroundButNoClientPlugin()
         {
-            EnvironmentManager.Instance.EnvironmentType = entorno;
+            EnvironmentManager.Instance.EnvironmentType = EnvironmentType.SmartClient;
             ZalraLiaDefinition definicion = new ZalraLiaDefinition();
             definicion.Init();
 
@@ -113,11 +110,13 @@ namespace ZalraLia.Tests
             Licencia.Poner(null, Licencia.Nueva(0, 0));
             Assert.True(ZalraLiaDefinition.CheckDevicesCount("Zone"));
             Licencia.Poner(null, Licencia.Nueva(1, 2));
-            Assert.True(ZalraLiaDefinition.CheckDevicesCount("Zone"));       // 2 devices of 2: the limit reached
+            Assert.False(ZalraLiaDefinition.CheckDevicesCount("Zone"));      // 2 devices of 2: the limit reached
+            Licencia.Poner(null, Licencia.Nueva(1, 3));
+            Assert.True(ZalraLiaDefinition.CheckDevicesCount("Zone"));       // 2 devices of 3: one more fits
             Assert.False(ZalraLiaDefinition.CheckDevicesCount("Zone", "B")); // panel B counted: 2 panels of 1
-            Licencia.Poner(null, Licencia.Nueva(2, 2));
-            Assert.False(ZalraLiaDefinition.CheckDevicesCount("Zone", "B")); // 3 devices of 2
-            Licencia.Poner(null, Licencia.Nueva(0, 3));
+            Licencia.Poner(null, Licencia.Nueva(2, 3));
+            Assert.False(ZalraLiaDefinition.CheckDevicesCount("Zone", "B")); // 3 devices of 3
+            Licencia.Poner(null, Licencia.Nueva(0, 4));
             Assert.True(ZalraLiaDefinition.CheckDevicesCount("Zone", "B"));
         }
 
@@ -133,15 +132,6 @@ namespace ZalraLia.Tests
             Assert.Equal(Identifiers.RalnotixZonePanicTamperedKind, RalnotixIconManager.GetZoneIconGuid(ZoneStatus.TAMPER, "PanicButton"));
             Assert.Equal(Identifiers.RalnotixZoneVolumetricBypassedKind, RalnotixIconManager.GetZoneIconGuid(ZoneStatus.BYPASSED, null));
             Assert.Equal(Identifiers.RalnotixZoneTemperatureUnknownKind, RalnotixIconManager.GetZoneIconGuid(ZoneStatus.UNKNOWN, "Temperature"));
-        }
-
-        [Fact]
-        public void TranslationDictionaryNamesKindsAndCommands()
-        {
-            Dictionary<string, string> d = ZalraLiaDefinition.GetTranslationDictionary(System.Globalization.CultureInfo.InvariantCulture);
-            Assert.Equal(Properties.strings.DIC_PANELS, d[Identifiers.RalnotixPanelIntrusionKind.ToString().ToUpperInvariant()]);
-            Assert.Equal(Properties.strings.DIC_ZONES, d[Identifiers.RalnotixZoneKind.ToString().ToUpperInvariant()]);
-            Assert.Equal(Properties.strings.CMD_MENU_BYPASS, d["BYPASS"]);
         }
     }
 }

@@ -75,6 +75,14 @@ namespace ZalraLia.Tests
             Assert.True(Esperar.Hasta(() => Hijo("Z003") != null && Hijo("Z003").Name.Contains("(") && Hijo("O001") != null && Hijo("O001").Name.Contains("(")), "panel items not created");
         }
 
+        /// <summary>A camera saved in the host's configuration.</summary>
+        protected static Item NuevaCamara()
+        {
+            Item camara = new Item(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, Guid.NewGuid(), "Camera 1", FolderType.No, Kind.Camera);
+            Configuration.Instance.SaveItemConfiguration(Guid.NewGuid(), camara);
+            return camara;
+        }
+
         protected Item Hijo(string prefijo)
         {
             return panel.GetChildren().FirstOrDefault(i => i.Name.StartsWith(prefijo));

@@ -14,7 +14,7 @@ namespace ZalraLia.Tests
     /// </summary>
     public class EventServerTests : EventServer
     {
-        public EventServerTests() : base(4) { }
+        public EventServerTests() : base(5) { }
 
         [Fact]
         public void PanelsConnectAtStartAndOnConfigurationChangeAndDisconnectWhenDisabledRemovedOrClosed()
@@ -46,7 +46,7 @@ namespace ZalraLia.Tests
             Arrancar();
             Assert.Equal(new[] { "O001 (Siren)", "P01 (Ground floor)", "P02 (First floor)", "Z001 (Front door)", "Z002 (Hall)", "Z003 (Office)" },
                 panel.GetChildren().Select(i => i.Name).OrderBy(n => n));
-            // Licensed for 4 devices: the 2 partitions and 3 zones come first, the output finds the limit passed.
+            // Licensed for 5 devices: the 2 partitions and 3 zones come first, the output finds the limit reached.
             Assert.Equal(new[] { true, true, true, true, true, false }, new[] { "P01", "P02", "Z001", "Z002", "Z003", "O001" }.Select(n => Hijo(n).Enabled));
             Assert.Equal(Identifiers.RalnotixZoneKind, Hijo("Z001").FQID.Kind);
         }
@@ -54,8 +54,7 @@ namespace ZalraLia.Tests
         [Fact]
         public void StateChangesSetIconsAndBecomeEventsAndAlarms()
         {
-            Item camara = new Item(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, Guid.NewGuid(), "Camera 1", FolderType.No, Kind.Camera);
-            Configuration.Instance.SaveItemConfiguration(Guid.NewGuid(), camara);
+            Item camara = NuevaCamara();
             Arrancar();
             Item zona = Hijo("Z001");
             zona.Properties["RaiseAlarms"] = "True";
@@ -105,6 +104,17 @@ namespace ZalraLia.Tests
             Assert.True(Broadcast(ZalraLiaDefinition.BG_RelacionZonasParticionesPanel, ip + "|P01;1-2|P02;3"));
             bus.TransmitMessage(new Message(ZalraLiaDefinition.SC_PedirLabelsPanel) { Data = ip }, null, null, null);
             Assert.True(Broadcast(ZalraLiaDefinition.BG_LabelsPanel, ip + "|Ground floor~First floor|Front door~Hall~Office"));
+            string[][] peticiones = { new[] { ZalraLiaDefinition.SC_PedirEstadoPanel, ZalraLiaDefinition.BG_EstadoPanel },
+                                      new[] { ZalraLiaDefinition.SC_PedirEstadoParticiones, ZalraLiaDefinition.BG_EstadosParticionesPanel },
+                                      new[] { ZalraLiaDefinition.SC_PedirEstadoZonas, ZalraLiaDefinition.BG_EstadosZonasPanel } };
+            foreach (string[] peticion in peticiones)
+            {
+                int vistos; // the answers to earlier requests have all come before the list is cleared
+                do { vistos = mensajes.Count; System.Threading.Thread.Sleep(1000); } while (vistos != mensajes.Count);
+                lock (mensajes) mensajes.Clear();
+                bus.TransmitMessage(new Message(peticion[0]) { Data = ip }, null, null, null);
+                Assert.True(Esperar.Hasta(() => Enviados(peticion[1]).Any(m => ((string)m.Data).StartsWith(ip + "|"))), peticion[0]);
+            }
         }
 
         [Fact]

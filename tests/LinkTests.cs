@@ -147,9 +147,9 @@ namespace ZalraLia.Tests
             Assert.Equal(new[] { "SSTT?", "PSTT2?", "ZSTT12?", "OSTT4?" },
                 new[] { Estados.Get_SystemStatus(), Estados.Get_PartitionStatus(2), Estados.Get_ZoneStatus(12), Estados.Get_OutputStatus(4) });
             Assert.Equal(new[] { "ARM=2", "ARMP=2", "DISARM=2", "DISARMP=2", "STAY=2", "STAYP=2", "ARM", "DISARM", "STAY" },
-                new[] { Control.Get_ArmarParticion(2, Constants.PanelType.LightSYS), Control.Get_ArmarParticion(2, Constants.PanelType.ProSYS),
-                        Control.Get_DesarmarParticion(2, Constants.PanelType.LightSYS), Control.Get_DesarmarParticion(2, Constants.PanelType.ProSYS),
-                        Control.Get_ArmarParticionStay(2, Constants.PanelType.LightSYS), Control.Get_ArmarParticionStay(2, Constants.PanelType.ProSYS),
+                new[] { Control.Get_ArmarParticion(2, Constants.PanelType.LightSYS), Control.Get_ArmarParticion(2, Constants.PanelType.Unknown),
+                        Control.Get_DesarmarParticion(2, Constants.PanelType.LightSYS), Control.Get_DesarmarParticion(2, Constants.PanelType.Unknown),
+                        Control.Get_ArmarParticionStay(2, Constants.PanelType.LightSYS), Control.Get_ArmarParticionStay(2, Constants.PanelType.Unknown),
                         Control.Get_ArmarPanel(), Control.Get_DesarmarPanel(), Control.Get_ArmarPanelStay() });
             Assert.Equal(new[] { "ZBYPAS=5", "ZBYPAS=5", "ACTUO4=1", "ACTUO4=0", "QLOG=10", "CLOCK?" },
                 new[] { Control.Get_AnularZona(5), Control.Get_RestablecerZona(5), Control.Get_ActivarSalida(4), Control.Get_DesactivarSalida(4), Logs.Get_QLog(10), General.Get_Clock() });

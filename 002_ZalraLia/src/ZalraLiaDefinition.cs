@@ -145,9 +145,9 @@ namespace ZalraLia
             int count = devices.Count();
 
             TORDABEX.Core.Globals.LogIt(false, src, $"Used devices: {count}", 2);
-            // Reaching the limit exactly is allowed. With NumDevices = 16, using 16 devices passes
-            // and using 17 fails.
-            bool retorno = count <= lic.NumDevices;
+            // The device being enabled is not counted yet. With NumDevices = 16, using 15 devices
+            // passes and using 16 fails.
+            bool retorno = count < lic.NumDevices;
             // The message box is shown only in the Administration environment; other environments
             // just get false.
             if (!retorno && EnvironmentManager.Instance.EnvironmentType == EnvironmentType.Administration) // 20-20-09 (v1.24) añadido notificación de uso de licencias
@@ -314,7 +314,7 @@ namespace ZalraLia
                 string licFilePath = myAssembly.Location;
                 // The licence file is expected in the same folder as this assembly, under a fixed
                 // file name.
-                licFilePath = licFilePath.Substring(0, licFilePath.LastIndexOf('\\') + 1) + "licencia.lic";
+                licFilePath = licFilePath.Substring(0, licFilePath.LastIndexOf(Path.DirectorySeparatorChar) + 1) + "licencia.lic";
 
                 if (File.Exists(licFilePath))
                 {

@@ -16,10 +16,7 @@ namespace TORDABEX.Ralnotix.Common
         public enum PanelType
         {
             Unknown = 0,
-            LightSYS = 1,
-            ProSYS = 2,
-            Agility = 3,
-            WiComm = 4
+            LightSYS = 1
         }
     }
 }

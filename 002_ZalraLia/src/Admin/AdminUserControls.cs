@@ -31,7 +31,6 @@ namespace ZalraLia.Admin
         }
 
         internal string DisplayName { get { return textBoxName.Text; } set { textBoxName.Text = value; } }
-        internal bool IsEnabled { get { return checkBoxEnabled.Checked; } }
 
         internal void FillContent(Item item)
         {

@@ -17,7 +17,6 @@ namespace ZalraLia.Admin
     /// </summary>
     public class ZalraLiaItemManager : ItemManager
     {
-        private readonly ZalraLiaDefinition _definition;
         private readonly Guid _kind;
         private ZalraLiaPanelUserControl _userControl;
         private Item _item;
@@ -29,7 +28,6 @@ namespace ZalraLia.Admin
 
         public ZalraLiaItemManager(ZalraLiaDefinition definition, Guid kind)
         {
-            _definition = definition;
             _kind = kind;
         }
 
@@ -107,7 +105,8 @@ namespace ZalraLia.Admin
         }
 
         /// <summary>
-        /// A new panel named TXT_ENTER_NAME; null past MaxItems.
+        /// A new panel named TXT_ENTER_NAME, with the settings of its detail control empty and
+        /// disabled until an address is saved; null past MaxItems.
         /// </summary>
         public override Item CreateItem(Item parentItem, FQID suggestedFQID)
         {
@@ -116,8 +115,9 @@ namespace ZalraLia.Admin
                 Globals.LogIt(false, GetType().Name, "No more panels licensed: " + MaxItems, 2);
                 return null;
             }
-            _item = new Item(suggestedFQID, strings.TXT_ENTER_NAME);
-            _item.Properties[PROPERTY_NAMES.ENABLED] = "Yes";
+            _item = new Item(suggestedFQID, strings.TXT_ENTER_NAME) { Enabled = false };
+            _item.Properties[PROPERTY_NAMES.IP_ADDRESS] = _item.Properties[PROPERTY_NAMES.PORT] = _item.Properties[PROPERTY_NAMES.REMOTE_ACCESS_CODE] = "";
+            _item.Properties[PROPERTY_NAMES.ENABLED] = "No";
             Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, _item);
             return _item;
         }

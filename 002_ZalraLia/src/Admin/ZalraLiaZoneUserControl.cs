@@ -188,7 +188,7 @@ namespace ZalraLia.Admin
             item.Name = DisplayName;
             // "Yes"/"No" is the same encoding FillContent reads back.
             item.Properties["Enabled"] = checkBoxEnabled.Checked ? "Yes" : "No";
-            item.Properties["DetectorType"] = (string)comboBoxZoneType.SelectedValue;
+            item.Properties["DetectorType"] = GetType((string)comboBoxZoneType.SelectedItem);
             // Visible reads false while TypeModelGroup is hidden. So when typemodels.json has no
             // "Zone" entry, any stored DeviceType and ModelType are removed rather than kept.
             if (comboBoxZoneType.Visible)

@@ -262,16 +262,30 @@ namespace ZalraLia.Background
 
         private object SC_PedirEstadoZonasHandler(Message message, FQID destination, FQID sender)
         {
-            return null;
+            return PedirEstados(message, "PedirEstadoZonas");
         }
 
         private object SC_PedirEstadoParticionesHandler(Message message, FQID destination, FQID sender)
         {
-            return null;
+            return PedirEstados(message, "PedirEstadoParticiones");
         }
 
         private object SC_PedirEstadoPanelHandler(Message message, FQID destination, FQID sender)
         {
+            return PedirEstados(message, "PedirEstadoPanel");
+        }
+
+        // El panel vuelve a leer sus estados: las respuestas salen como BG_EstadoPanel, BG_EstadosParticionesPanel y BG_EstadosZonasPanel.
+        private object PedirEstados(Message message, string peticion)
+        {
+            if (message.Data.ToString() != "")
+            {
+                string IP = message.Data.ToString();
+                Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", "Hemos recibido un " + peticion + " de " + IP, 2);
+                if (_paneles.ContainsKey(IP))
+                    _paneles[IP].LaunchGetStatus();
+            }
+
             return null;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using TORDABEX.Core;
@@ -37,6 +38,9 @@ namespace ZalraLia.Client
         private readonly SortedDictionary<int, string[]> _particiones = new SortedDictionary<int, string[]>();
         private readonly SortedDictionary<int, string[]> _zonas = new SortedDictionary<int, string[]>();
         private string _panelIP;
+        /// <summary>Partition and zone labels kept until BG_RelacionZonasParticionesPanel gives the zone numbers.</summary>
+        private string[] _etiquetas;
+        private bool _numerosConocidos;
 
         public ZalraLiaOperatorView()
         {
@@ -71,9 +75,9 @@ namespace ZalraLia.Client
                 Boton(strings.CMD_MENU_DEACTIVATE, "btnDesactivar", () => EnviarComando(CONSTANTS.CMD_DEACTIVATE_OUTPUT, numSalida.Value.ToString()))), 0, 1);
             GroupBox log = Grupo(strings.GBTITLE_EVENTS_LOG, listBoxLog,
                 new Label() { Text = strings.LBL_SEE_LAST, AutoSize = true }, numUltimos,
-                Boton(strings.BTN_SEE, "btnVerUltimos", () => EnviarComando(CONSTANTS.CMD_LOG_LAST, numUltimos.Value.ToString())),
+                Boton(strings.BTN_SEE, "btnVerUltimos", () => PedirLog(CONSTANTS.CMD_LOG_LAST, numUltimos.Value.ToString())),
                 new Label() { Text = strings.LBL_SEE_EVENTS_FROM, AutoSize = true }, fechaDesde,
-                Boton(strings.BTN_SEE, "btnVerDesde", () => EnviarComando(CONSTANTS.CMD_LOG_FROM, fechaDesde.Value.ToString("yyyy-MM-dd HH:mm"))),
+                Boton(strings.BTN_SEE, "btnVerDesde", () => PedirLog(CONSTANTS.CMD_LOG_FROM, fechaDesde.Value.ToString("yyyy-MM-dd HH:mm"))),
                 new Label() { Text = strings.LBL_FILTER_LOG, AutoSize = true }, textBoxFiltro);
             textBoxFiltro.TextChanged += (s, e) => MostrarLog();
             tabla.Controls.Add(log, 1, 1);
@@ -148,6 +152,15 @@ namespace ZalraLia.Client
             Transmitir(ZalraLiaDefinition.SC_EnviarComando, orden + "|" + _panelIP + "|" + valor);
         }
 
+        /// <summary>Each log request shows only its own answer.</summary>
+        private void PedirLog(string orden, string valor)
+        {
+            if (_panelIP == null) return;
+            lock (_log) _log.Clear();
+            MostrarLog();
+            EnviarComando(orden, valor);
+        }
+
         private void ComandoParticion(string orden)
         {
             int p = Seleccionado(listViewParticiones);
@@ -158,7 +171,7 @@ namespace ZalraLia.Client
         {
             if (ip == null || ip == _panelIP) return;
             _panelIP = ip;
-            lock (_particiones) { _particiones.Clear(); _zonas.Clear(); }
+            lock (_particiones) { _particiones.Clear(); _zonas.Clear(); _etiquetas = null; _numerosConocidos = false; }
             Transmitir(ZalraLiaDefinition.SC_PedirZonasParticiones, ip);
             Transmitir(ZalraLiaDefinition.SC_PedirLabelsPanel, ip);
         }
@@ -200,6 +213,8 @@ namespace ZalraLia.Client
                     foreach (string z in (p.Length > 1 ? p[1] : "").Split(new[] { '-' }, StringSplitOptions.RemoveEmptyEntries))
                         if (!_zonas.ContainsKey(int.Parse(z))) _zonas[int.Parse(z)] = new[] { "", "" };
                 }
+                _numerosConocidos = true;
+                if (_etiquetas != null) PonerEtiquetas();
             }
             EnVista(MostrarPanel);
             return null;
@@ -212,11 +227,17 @@ namespace ZalraLia.Client
             if (partes[0] != _panelIP || partes.Length < 3) return null;
             lock (_particiones)
             {
-                Etiquetas(_particiones, partes[1].Split('~'));
-                Etiquetas(_zonas, partes[2].Split('~'));
+                _etiquetas = partes;
+                if (_numerosConocidos) PonerEtiquetas();
             }
             EnVista(MostrarPanel);
             return null;
+        }
+
+        private void PonerEtiquetas()
+        {
+            Etiquetas(_particiones, _etiquetas[1].Split('~'));
+            Etiquetas(_zonas, _etiquetas[2].Split('~'));
         }
 
         private static void Etiquetas(SortedDictionary<int, string[]> elementos, string[] etiquetas)
@@ -313,7 +334,20 @@ namespace ZalraLia.Client
         {
             string filtro = textBoxFiltro.Text;
             listBoxLog.Items.Clear();
-            lock (_log) listBoxLog.Items.AddRange(_log.Where(l => filtro == "" || l.IndexOf(filtro, StringComparison.OrdinalIgnoreCase) >= 0).ToArray());
+            lock (_log) listBoxLog.Items.AddRange(_log.Where(l => filtro == "" || l.IndexOf(filtro, StringComparison.OrdinalIgnoreCase) >= 0).OrderBy(Hora).ToArray());
+        }
+
+        /// <summary>
+        /// The time a log entry starts with ("dd/MM/yyyy HH:mm", with seconds when present); an entry
+        /// without one sorts last, keeping its place among those.
+        /// </summary>
+        private static DateTime Hora(string entrada)
+        {
+            DateTime hora;
+            foreach (string formato in new[] { "dd/MM/yyyy HH:mm:ss", "dd/MM/yyyy HH:mm" })
+                if (entrada.Length >= formato.Length && DateTime.TryParseExact(entrada.Substring(0, formato.Length), formato, CultureInfo.InvariantCulture, DateTimeStyles.None, out hora))
+                    return hora;
+            return DateTime.MaxValue;
         }
     }
 }

@@ -42,11 +42,8 @@ namespace ZalraLia.Client
 
     public class ZalraLiaViewItemPlugin : ViewItemPlugin
     {
-        private readonly ZalraLiaDefinition _definition;
-
         public ZalraLiaViewItemPlugin(ZalraLiaDefinition definition)
         {
-            _definition = definition;
         }
 
         public override Guid Id { get { return ZalraLiaDefinition.ZalraLiaWorkSpaceViewItemPluginId; } }

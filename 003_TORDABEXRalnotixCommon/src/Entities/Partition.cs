@@ -9,7 +9,6 @@ namespace TORDABEX.Ralnotix.Common.Entities
     {
         public enum STATUS { UNKNOWN, READY, NOT_READY, ARMED, ARMED_PARTIALLY, ALARM, TROUBLE }
 
-        public int Number { get; set; }
         /// <summary>
         /// Nombre corto ("P01"); Description es la etiqueta programada en la central.
         /// </summary>
@@ -32,7 +31,6 @@ namespace TORDABEX.Ralnotix.Common.Entities
     {
         public enum STATUS { UNKNOWN, ON, OFF }
 
-        public int Number { get; set; }
         public string Description { get; set; }
         public STATUS Status { get; set; }
     }

@@ -260,7 +260,7 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
             OnConfiguracionParticiones(new ConfiguracionParticionesEventArgs() { NumParticiones = numeros.Count });
             foreach (int p in numeros)
             {
-                if (!Particiones.ContainsKey(p)) Particiones.Add(p, new Partition() { Number = p, Name = "P" + p.ToString("D2"), Description = "" });
+                if (!Particiones.ContainsKey(p)) Particiones.Add(p, new Partition() { Name = "P" + p.ToString("D2"), Description = "" });
                 OnNuevaParticion(new NuevaParticionEventArgs() { NumeroParticion = p, Description = Particiones[p].Description });
                 EnviarMensaje(General.Get_PartLabel(p), true);
                 EnviarMensaje(Estados.Get_PartitionStatus(p), true);
@@ -285,7 +285,7 @@ namespace TORDABEX.Ralnotix.Common.Entities.Panels
             OnConfiguracionSalidas(new ConfiguracionSalidasEventArgs() { NumSalidas = numeros.Count });
             foreach (int o in numeros)
             {
-                if (!Salidas.ContainsKey(o)) Salidas.Add(o, new Output() { Number = o, Description = "" });
+                if (!Salidas.ContainsKey(o)) Salidas.Add(o, new Output() { Description = "" });
                 OnNuevaSalida(new NuevaSalidaEventArgs() { NombreSalida = "O" + o.ToString("D3"), Description = Salidas[o].Description });
                 EnviarMensaje(General.Get_OutputLabel(o), true);
                 EnviarMensaje(Estados.Get_OutputStatus(o), true);
