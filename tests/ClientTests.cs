@@ -29,7 +29,8 @@ namespace ZalraLia.Tests
                     ListBox paneles = (ListBox)vista.Controls.Find("listBoxPaneles", true).Single();
                     ListView particiones = (ListView)vista.Controls.Find("listViewParticiones", true).Single();
                     Assert.True(Esperar.Hasta(() => paneles.Items.Contains(ip)));
-                    Assert.True(Esperar.Hasta(() => particiones.Items.Count == 2 && particiones.Items[1].SubItems[1].Text == "First floor"));
+                    Assert.True(Esperar.Hasta(() => particiones.Items.Count == 2 && particiones.Items[1].SubItems[1].Text == "First floor"
+                                                && particiones.Items[1].SubItems[2].Text == Properties.strings.LBL_STATUS_READY));
                     particiones.Items[1].Selected = true;
                     ((Button)vista.Controls.Find("btnArmar", true).Single()).PerformClick();
                     Assert.True(Esperar.Hasta(() => central.EstadoParticion(2) == "A"));
