@@ -44,6 +44,8 @@ namespace ZalraLia.Tests
             Assert.True(ZalraLiaDefinition.DeviceEvents.ContainsKey("Zone"));
 
             Assert.Single(definicion.BackgroundPlugins);
+            definicion.BackgroundPlugins[0].Init();
+            definicion.BackgroundPlugins[0].Close(); // the host closes it at shutdown
             Assert.Equal(10, definicion.ActionManager.GetActionDefinitions().Count);
             Assert.Empty(definicion.WorkSpacePlugins);
             Assert.Empty(definicion.ViewItemPlugins);

@@ -49,6 +49,20 @@ namespace ZalraLia.Tests
             // Licensed for 5 devices: the 2 partitions and 3 zones come first, the output finds the limit reached.
             Assert.Equal(new[] { true, true, true, true, true, false }, new[] { "P01", "P02", "Z001", "Z002", "Z003", "O001" }.Select(n => Hijo(n).Enabled));
             Assert.Equal(Identifiers.RalnotixZoneKind, Hijo("Z001").FQID.Kind);
+
+            // The panel reports labels other than the stored names: the items keep their ids and settings.
+            Item zona = Hijo("Z001"), particion = Hijo("P01");
+            zona.Name = "Z001 (Back door)";
+            zona.Properties["DetectorType"] = "MagneticContact";
+            particion.Name = "P01 (Basement)";
+            panel.Enabled = false;
+            Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, panel);
+            Assert.True(Esperar.Hasta(() => central.Sesiones == 0));
+            panel.Enabled = true;
+            Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, panel);
+            Assert.True(Esperar.Hasta(() => Hijo("Z001").Name == "Z001 (Front door)" && Hijo("P01").Name == "P01 (Ground floor)"));
+            Assert.Equal(new[] { zona.FQID.ObjectId, particion.FQID.ObjectId }, new[] { Hijo("Z001").FQID.ObjectId, Hijo("P01").FQID.ObjectId });
+            Assert.Equal("MagneticContact", Hijo("Z001").Properties["DetectorType"]);
         }
 
         [Fact]

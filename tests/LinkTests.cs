@@ -98,6 +98,17 @@ namespace ZalraLia.Tests
             panel.GetStream().Write(buena, 0, buena.Length);
             Assert.True(Esperar.Hasta(() => { lock (recibidos) return recibidos.Contains("60ZSTT3=O"); }));
             lock (recibidos) Assert.DoesNotContain(recibidos, r => r.Contains("ZSTT4"));
+
+            // A scrambled frame that arrives in two reads, the first ending with a zero byte.
+            mm.InicializarScramBuf(9999);
+            apiPanel.InicializarScramBuf(9999);
+            string texto = Enumerable.Range(0, 20 * 95).Select(i => "ZLBL1=" + new string('a', i / 95) + (char)(32 + i % 95)).First(t => Array.IndexOf(apiPanel.GenerarMensajeBytes(t, true, 62), (byte)0) > 0);
+            byte[] trama = apiPanel.GenerarMensajeBytes(texto, true, 62);
+            int corte = Array.IndexOf(trama, (byte)0) + 1;
+            panel.GetStream().Write(trama, 0, corte);
+            Thread.Sleep(300);
+            panel.GetStream().Write(trama, corte, trama.Length - corte);
+            Assert.True(Esperar.Hasta(() => { lock (recibidos) return recibidos.Contains("62" + texto); }));
         }
 
         [Fact]
@@ -122,7 +133,7 @@ namespace ZalraLia.Tests
         }
 
         [Fact]
-        public void LostConnectionRaisesErrorAndReconnects()
+        public void LostConnectionRaisesErrorAndReconnectsUntilDisconnected()
         {
             List<ErrorEventArgs> errores = new List<ErrorEventArgs>();
             int conexiones = 0;
@@ -135,6 +146,20 @@ namespace ZalraLia.Tests
             Assert.True(listener.Server.Poll(20000000, SelectMode.SelectRead), "no reconnection");
             panel = listener.AcceptTcpClient();
             Assert.True(Esperar.Hasta(() => conexiones == 2));
+
+            // Connected again after a disconnect, messages go out.
+            mm.DisconnectFromPanel();
+            panel.Close();
+            Conectar();
+            mm.AddMessageToSend(MessageManager.MessagePriorities.Normal, "SSTT?", false, 9);
+            Assert.Equal(new[] { "09SSTT?" }, LeerMensajes(1, 3000));
+
+            // Disconnected while the reconnect timer runs: no reconnection.
+            int vistos = errores.Count;
+            panel.Close();
+            Assert.True(Esperar.Hasta(() => errores.Count > vistos));
+            mm.DisconnectFromPanel();
+            Assert.False(listener.Server.Poll(16000000, SelectMode.SelectRead), "reconnected after disconnect");
         }
 
         [Fact]

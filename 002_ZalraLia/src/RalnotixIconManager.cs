@@ -655,8 +655,8 @@ namespace ZalraLia
         /// The state icon id is built from the string "estado_DeviceType_ModelType", the same
         /// "{tipo}_{kind}_{model}" shape that GetStatesDictionary hashes, so a device icon is found
         /// only when the three parts line up with an entry in typemodels.json and with an event
-        /// name. When the item has no DeviceType, or no state icon matches, the map key falls back
-        /// to def and it.Icon is left as it was.
+        /// name. When the item has no DeviceType, no state icon matches or the icons cannot be
+        /// loaded, the map key falls back to def and it.Icon is left as it was.
         /// </summary>
         internal static void SetIconByItemStatus(Item it, string estado, Guid def,string kindname="")
         {
@@ -684,7 +684,7 @@ namespace ZalraLia
                     
                     // This reloads typemodels.json and icon files on every call, so a file changed
                     // on disk takes effect at the next status update. Each call also allocates new
-                    // Icon objects.
+                    // Icon objects, which are disposed before it returns.
                     Dictionary<Guid, Icon> allIcons = RalnotixIconManager.GetStatesDictionary();
                     if (!allIcons.ContainsKey(icon_did))
                     {
@@ -692,6 +692,7 @@ namespace ZalraLia
                         // Falling back to def means an unknown device still gets the built-in
                         // per-kind icon rather than no icon at all.
                         it.MapIconKey = def;
+                        foreach (Icon cargado in allIcons.Values) cargado.Dispose();
                         return;
                     }
                     
@@ -701,6 +702,7 @@ namespace ZalraLia
                     // The tree icon is a bitmap copy of the map icon, because Item.Icon takes an
                     // Image.
                     it.Icon = icon.ToBitmap();
+                    foreach (Icon cargado in allIcons.Values) cargado.Dispose();
                 }
                 else
                 {
@@ -710,6 +712,7 @@ namespace ZalraLia
             catch (Exception ex)
             {
                 Globals.LogIt(false, "EnsureIconFromItem", ex.ToString());
+                it.MapIconKey = def;
             }
         }
     }

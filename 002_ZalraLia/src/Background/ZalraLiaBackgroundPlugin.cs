@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.ComponentModel;
 
@@ -37,7 +38,7 @@ namespace ZalraLia.Background
         object _SC_PedirLabelsMsgRec = null;
 
         readonly ZalraLiaDefinition _definition;
-        Dictionary<string, IntrusionPanel> _paneles;
+        IDictionary<string, IntrusionPanel> _paneles;
 
         public ZalraLiaBackgroundPlugin(ZalraLiaDefinition definition)
         {
@@ -56,7 +57,7 @@ namespace ZalraLia.Background
             {
                 if (_definition._LicenciaActiva)
                 {
-                    _paneles = new Dictionary<string, IntrusionPanel>();
+                    _paneles = new ConcurrentDictionary<string, IntrusionPanel>();
 
                     //Registramos el cambio y carga de configuración de los paneles
                     _panelConfigChangedObject = EnvironmentManager.Instance.RegisterReceiver(new MessageReceiver(PanelConfigChangedHandler), new MessageIdFilter(MessageId.Server.ConfigurationChangedIndication));
@@ -974,14 +975,15 @@ namespace ZalraLia.Background
                             {
                                 Item newZoneItem = new Item(EnvironmentManager.Instance.MasterSite.ServerId,
                                  parentItem.FQID.ObjectId,
-                                 Guid.NewGuid(),
+                                 zoneItem.FQID.ObjectId,
                                  "Z" + e.NumeroZona.ToString("D3") + " (" + e.Descripcion + ")",
                                 FolderType.No,
                                 ZalraLiaDefinition.ZalraLiaZoneKind);
                                 newZoneItem.MapIconKey = zoneItem.MapIconKey;
                                 newZoneItem.Enabled = zoneItem.Enabled;
-                                Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newZoneItem);
+                                foreach (KeyValuePair<string, string> propiedad in zoneItem.Properties) newZoneItem.Properties[propiedad.Key] = propiedad.Value;
                                 Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, zoneItem);
+                                Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newZoneItem);
                                 Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreZonaRecibido - Hemos guardado la configuracion SaveItem()", 2);
                             }
                         }
@@ -1033,14 +1035,15 @@ namespace ZalraLia.Background
                             {
                                 Item newPartitionItem = new Item(EnvironmentManager.Instance.MasterSite.ServerId,
                                  parentItem.FQID.ObjectId,
-                                 Guid.NewGuid(),
+                                 partitionItem.FQID.ObjectId,
                                  "P" + e.NumeroParticion.ToString("D2") + " (" + e.Description + ")",
                                 FolderType.No,
                                 ZalraLiaDefinition.ZalraLiaPartitionKind);
                                 newPartitionItem.MapIconKey = ZalraLiaDefinition.ZalraLiaPartitionKind;
                                 newPartitionItem.Enabled = partitionItem.Enabled;
-                                Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newPartitionItem);
+                                foreach (KeyValuePair<string, string> propiedad in partitionItem.Properties) newPartitionItem.Properties[propiedad.Key] = propiedad.Value;
                                 Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, partitionItem);
+                                Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newPartitionItem);
                                 Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreParticionRecibido - Hemos guardado la configuracion SaveItem()", 2);
                             }
                         }
@@ -1092,14 +1095,15 @@ namespace ZalraLia.Background
                             {
                                 Item newOutputItem = new Item(EnvironmentManager.Instance.MasterSite.ServerId,
                                  parentItem.FQID.ObjectId,
-                                 Guid.NewGuid(),
+                                 partitionItem.FQID.ObjectId,
                                  e.NombreSalida + " (" + e.Description + ")",
                                 FolderType.No,
                                 ZalraLiaDefinition.ZalraLiaOutputKind);
                                 newOutputItem.MapIconKey = Identifiers.RalnotixOutputUnknownKind;
                                 newOutputItem.Enabled = partitionItem.Enabled;
-                                Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newOutputItem);
+                                foreach (KeyValuePair<string, string> propiedad in partitionItem.Properties) newOutputItem.Properties[propiedad.Key] = propiedad.Value;
                                 Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, partitionItem);
+                                Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newOutputItem);
                                 Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreSalidaRecibido - Hemos guardado la configuracion SaveItem()", 2);
                             }
                         }

@@ -94,6 +94,8 @@ namespace TORDABEX.Ralnotix.Common.Communication
             {
                 // Stopped first so a slow connect is not overlapped by another elapsed event.
                 tmrReconectar.Stop();
+                // Tras DisconnectFromPanel no se reconecta.
+                if (StopGeneral) return;
 
                 sock = new SocketCliente(panelIP, panelPort);
                 sock.DatosRecibidos += new EventHandler(Sock_DatosRecibidos);
@@ -150,6 +152,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
             // Unlike the reconnect path, the first connection lets the OS choose the local
             // endpoint and then records it for later reconnections.
             try {
+                this.StopGeneral = false;
 				this.panelIP = dirIP;
 				this.panelPort = puerto;
 
@@ -168,9 +171,12 @@ namespace TORDABEX.Ralnotix.Common.Communication
                 tmrReconectar.Stop();
 
                 LogHelper.Log(LogTarget.File, " Inicializando hilo EnviarMensajes en Conectar().");
-                // A second call creates another sending thread without stopping the first.
-                SendingMessagesThread = new Thread(new ThreadStart(SendMessages));
-                SendingMessagesThread.Start();
+                // A second call keeps the sending thread that is still running.
+                if (SendingMessagesThread == null || !SendingMessagesThread.IsAlive)
+                {
+                    SendingMessagesThread = new Thread(new ThreadStart(SendMessages));
+                    SendingMessagesThread.Start();
+                }
                 OnConnectionEstablished(new EventArgs());
                 OnLog(new LogMessageEventArgs()
                     {
@@ -202,6 +208,8 @@ namespace TORDABEX.Ralnotix.Common.Communication
                 tmrReconectar.Stop();
                 sock.Disconnect();
                 if (SendingMessagesThread != null && SendingMessagesThread.IsAlive) SendingMessagesThread.Abort();
+                // Una nueva conexión no debe encontrar vivo el hilo que se detiene.
+                if (SendingMessagesThread != null) SendingMessagesThread.Join();
             }
             catch {
                 OnLog(new LogMessageEventArgs()
@@ -223,10 +231,11 @@ namespace TORDABEX.Ralnotix.Common.Communication
                     Descripcion = Messages.ERR_CONNECTION_LOST_DESC
                 });
                 // Removing a new delegate for the same method unsubscribes the original handler,
-                // so the dead socket cannot raise events again.
-                sock.ConexionTerminada -= new EventHandler(Sock_ConexionTerminada);
-                sock.DatosRecibidos -= new EventHandler(Sock_DatosRecibidos);
-                if (!StopGeneral) this.tmrReconectar.Start();
+                // so the dead socket cannot raise events again; a socket already replaced by a new
+                // connection does not start the reconnect timer.
+                ((SocketCliente)sender).ConexionTerminada -= new EventHandler(Sock_ConexionTerminada);
+                ((SocketCliente)sender).DatosRecibidos -= new EventHandler(Sock_DatosRecibidos);
+                if (!StopGeneral && sender == sock) this.tmrReconectar.Start();
             }
             catch (Exception er)
             {
@@ -252,13 +261,17 @@ namespace TORDABEX.Ralnotix.Common.Communication
 
         public void ClearNormalMessages()
         {
-            // Not locked, unlike the other queue operations, so it can race with the sending
-            // thread.
-            NormalMessages.Clear();
+            lock (this.lockerCola)
+            {
+                NormalMessages.Clear();
+            }
         }
         public void ClearPriorityMessages()
         {
-            PriorityMessages.Clear();
+            lock (this.lockerColaPrioritaria)
+            {
+                PriorityMessages.Clear();
+            }
         }
         public void ClearAllMessages()
         {
@@ -284,10 +297,13 @@ namespace TORDABEX.Ralnotix.Common.Communication
                         }
                         break;
                     case MessagePriorities.High:
-                        if (PriorityMessages.Count > 0)
+                        lock (this.lockerColaPrioritaria)
                         {
-                            Mensaje m = (Mensaje)PriorityMessages.Dequeue();
-                            if (reinsert) PriorityMessages.Enqueue(m);
+                            if (PriorityMessages.Count > 0)
+                            {
+                                Mensaje m = (Mensaje)PriorityMessages.Dequeue();
+                                if (reinsert) PriorityMessages.Enqueue(m);
+                            }
                         }
                         break;
                 }
@@ -316,10 +332,6 @@ namespace TORDABEX.Ralnotix.Common.Communication
             }
         }
 
-        /// <summary>
-        /// Locks lockerCola even for the priority queue, which is otherwise guarded by
-        /// lockerColaPrioritaria.
-        /// </summary>
         public Mensaje ViewMessage(MessagePriorities priority)
         {
             Mensaje msg = null;
@@ -331,7 +343,10 @@ namespace TORDABEX.Ralnotix.Common.Communication
                         if (NormalMessages.Count > 0) msg = (Mensaje)NormalMessages.Peek();
                         break;
                     case MessagePriorities.High:
-                        if (PriorityMessages.Count > 0) msg = (Mensaje)PriorityMessages.Peek();
+                        lock (this.lockerColaPrioritaria)
+                        {
+                            if (PriorityMessages.Count > 0) msg = (Mensaje)PriorityMessages.Peek();
+                        }
                         break;
                 }
             }
@@ -412,7 +427,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
 
                             // Busy-waits on the lock with no sleep, keeping one core busy while
                             // waiting.
-                            while (msgCopia != null && msg.Id == msgCopia.Id && timeoutTime > DateTime.Now)
+                            while (msgCopia != null && msg == msgCopia && timeoutTime > DateTime.Now)
                             {
                                 lock (this.lockerCola)
                                 {
@@ -422,8 +437,9 @@ namespace TORDABEX.Ralnotix.Common.Communication
                                 }
                             }
                             // A dequeued message no longer at the head counts as done, so removed
-                            // messages are sent only once.
-                            timeout = (msgCopia != null && msg.Id == msgCopia.Id ? true : false);
+                            // messages are sent only once; a new head with the same wrapped ID is
+                            // another message.
+                            timeout = (msgCopia != null && msg == msgCopia ? true : false);
                         }
                         while (timeout);
                     }

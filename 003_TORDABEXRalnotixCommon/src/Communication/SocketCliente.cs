@@ -124,8 +124,8 @@ namespace TORDABEX.Ralnotix.Common.Communication
                         continue;
                     }
 
-                    //Convertimos en StringHexadecimal.
-                    string my_result = ByteArrayToHexString(buff);
+                    //Convertimos en StringHexadecimal los k bytes leídos, ceros finales incluidos.
+                    string my_result = ByteUtilities.ByteArrayToHexString(buff.Take(k).ToArray(), false);
                     //Lanzamos el Evento de salida. (Que recoge la posterior clase).
                     DatosRecibidosEventArgs drea = new DatosRecibidosEventArgs();
                     drea.Datos = my_result;
@@ -184,15 +184,13 @@ namespace TORDABEX.Ralnotix.Common.Communication
         /// <param name="puerto">Puerto del host remoto.</param>
         public SocketCliente(string ip, int puerto)
         {
-            // Port 65535 itself is rejected by the strict upper bound, and a bad port also reports
-            // "ip" as the failing parameter.
-            if (NetworkUtilities.CheckIPv4(ip) && puerto > 0 && puerto < 65535)
+            if (NetworkUtilities.CheckIPv4(ip) && puerto > 0 && puerto <= 65535)
             {
                 IPDelHost = ip;
                 PuertoDelHost = puerto.ToString();
                 Conectado = false;
             }
-            else throw new ArgumentException("El parámetro no es válido", "ip");
+            else throw new ArgumentException("El parámetro no es válido", NetworkUtilities.CheckIPv4(ip) ? "puerto" : "ip");
         }
 
         /// <summary>
@@ -206,16 +204,16 @@ namespace TORDABEX.Ralnotix.Common.Communication
             try
             {
                 //Creamos e inicializamos la conexión tcp/ip.
-                if (puertoLocal > 0 && puertoLocal < 65535)
+                if (puertoLocal > 0 && puertoLocal <= 65535)
                 {
                     IPAddress localIP;
                     bool valid = false;
                     if (ip == "") ip = NetworkUtilities.GetLocalIPAddressStr();
                     valid = IPAddress.TryParse(ip, out localIP);
                     
-                    // If the local address cannot be parsed, tcpClnt is not recreated here and the
-                    // Connect below uses whatever client was assigned before.
+                    // If the local address cannot be parsed, the OS chooses the local endpoint.
                     if (valid) tcpClnt = new TcpClient(new IPEndPoint(localIP, puertoLocal));
+                    else tcpClnt = new TcpClient();
                 }
                 else
                 {
