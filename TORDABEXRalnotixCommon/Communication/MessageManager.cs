@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Timers;
 using System.Threading;
+using TORDABEX.Ralnotix.Common.Commands;
 using TORDABEX.Ralnotix.Common.Entities;
 using TORDABEX.Ralnotix.Common.Utils;
 using TORDABEX.Ralnotix.Common.Events;
@@ -116,7 +117,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
                 sock.Listen();
 
                 // Queued with encrypt false, so the local-connect command goes out plain.
-                if (PanelInitialized) AddMessageToSend(MessageManager.MessagePriorities.Normal, "LCL", false);
+                if (PanelInitialized) AddMessageToSend(MessageManager.MessagePriorities.Normal, Conexion.CMD_LocalConnect, false);
 
                 // The sending thread survives reconnections and only reads the current sock, so it
                 // is created just once.
@@ -244,18 +245,14 @@ namespace TORDABEX.Ralnotix.Common.Communication
         }
 
         /// <summary>
-        /// Only l1, the text decoded by the API, reaches subscribers; l2 and l3 are built and not
-        /// used.
+        /// Only the text decoded by the API reaches subscribers.
         /// </summary>
         private void Sock_DatosRecibidos(object sender, EventArgs e)
         {
-            string l1 = "";
-            l1 = RalnotixApi.BytesRecibidosToString(ByteUtilities.HexStringToByteArray(((DatosRecibidosEventArgs)e).Datos));
-            string l2 = System.Text.Encoding.UTF8.GetString(ByteUtilities.HexStringToByteArray(((DatosRecibidosEventArgs)e).Datos)) + Environment.NewLine + ((DatosRecibidosEventArgs)e).Datos;
-            string l3 = ByteUtilities.ByteArrayToHexString(System.Text.Encoding.UTF8.GetBytes(l1), false);
+            string texto = RalnotixApi.BytesRecibidosToString(ByteUtilities.HexStringToByteArray(((DatosRecibidosEventArgs)e).Datos));
             OnMensajeRecibido(new MensajeRecibidoEventArgs()
             {
-                Mensaje = l1
+                Mensaje = texto
             });
         }
 
@@ -292,7 +289,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
                     case MessagePriorities.Normal:
                         if (NormalMessages.Count > 0)
                         {
-                            Mensaje m = (Mensaje)NormalMessages.Dequeue();
+                            Mensaje m = NormalMessages.Dequeue();
                             if (reinsert) NormalMessages.Enqueue(m);
                         }
                         break;
@@ -301,7 +298,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
                         {
                             if (PriorityMessages.Count > 0)
                             {
-                                Mensaje m = (Mensaje)PriorityMessages.Dequeue();
+                                Mensaje m = PriorityMessages.Dequeue();
                                 if (reinsert) PriorityMessages.Enqueue(m);
                             }
                         }
@@ -340,12 +337,12 @@ namespace TORDABEX.Ralnotix.Common.Communication
                 switch (priority)
                 {
                     case MessagePriorities.Normal:
-                        if (NormalMessages.Count > 0) msg = (Mensaje)NormalMessages.Peek();
+                        if (NormalMessages.Count > 0) msg = NormalMessages.Peek();
                         break;
                     case MessagePriorities.High:
                         lock (this.lockerColaPrioritaria)
                         {
-                            if (PriorityMessages.Count > 0) msg = (Mensaje)PriorityMessages.Peek();
+                            if (PriorityMessages.Count > 0) msg = PriorityMessages.Peek();
                         }
                         break;
                 }
@@ -391,7 +388,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
                         Mensaje msg;
                         lock (this.lockerColaPrioritaria)
                         {
-                            msg = (Mensaje)PriorityMessages.Dequeue();
+                            msg = PriorityMessages.Dequeue();
                         }
                         sock.SendData(RalnotixApi.GenerarMensajeBytes(msg.Texto, msg.Encriptado, int.Parse(msg.Id)));
                         Thread.Sleep(Constants._MS_ENTRE_ENVIOS / 2);
@@ -403,12 +400,12 @@ namespace TORDABEX.Ralnotix.Common.Communication
                         Mensaje msg;
                         lock (this.lockerCola)
                         {
-                            msg = (Mensaje)NormalMessages.Peek();
+                            msg = NormalMessages.Peek();
                             // Messages with ID 49 or less stay at the head until something else
                             // removes them, which serves as the acknowledgement; ZBYPAS with a
                             // higher ID and every ACTUO are removed at once. Since IDs stay in
                             // 0..49, this keeps ZBYPAS and drops ACTUO.
-                            if (!(int.Parse(msg.Id) <= 49 && !msg.Texto.Contains("ZBYPAS")) || msg.Texto.Contains("ACTUO")) msg = (Mensaje)NormalMessages.Dequeue();
+                            if (!(int.Parse(msg.Id) <= 49 && !msg.Texto.Contains(Control.CMD_ANULAR)) || msg.Texto.Contains(Control.CMD_ACTIVAR)) msg = NormalMessages.Dequeue();
                         }
 
                         bool timeout;
@@ -439,7 +436,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
                             // A dequeued message no longer at the head counts as done, so removed
                             // messages are sent only once; a new head with the same wrapped ID is
                             // another message.
-                            timeout = (msgCopia != null && msg == msgCopia ? true : false);
+                            timeout = msgCopia != null && msg == msgCopia;
                         }
                         while (timeout);
                     }

@@ -152,7 +152,7 @@ namespace TORDABEX.Ralnotix.Common.Communication
         /// </summary>
         public static string ByteArrayToHexString(byte[] bytes)
         {
-            string l1 = "";
+            string hex = "";
 
             int last = 0;
             bool encontrado = false;
@@ -172,9 +172,9 @@ namespace TORDABEX.Ralnotix.Common.Communication
             {
                 // Built by string concatenation, which is quadratic in length; fine for at most
                 // 1536 bytes.
-                l1 = l1 + bytes[i].ToString("X2");
+                hex = hex + bytes[i].ToString("X2");
             }
-            return (l1);
+            return (hex);
         }
 
         /// <summary>
