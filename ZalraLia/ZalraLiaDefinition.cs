@@ -233,20 +233,20 @@ namespace ZalraLia
             // receives. The first argument is only the translated label.
             _ZoneCM = new Collection<MapAlarmContextMenu>()
             {
-                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_BYPASS+"/"+ ZalraLia.Properties.strings.CMD_MENU_UNBYPASS,"BYPASS")
+                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_BYPASS+"/"+ ZalraLia.Properties.strings.CMD_MENU_UNBYPASS,CONSTANTS.CMD_BYPASS)
             };
 
             _PartitionCM = new Collection<MapAlarmContextMenu>()
             {
-                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_ARM,"ARM"),
-                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_DISARM,"DISARM"),
-                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_ARM_PARTIALLY,"ARM_STAY")
+                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_ARM,CONSTANTS.CMD_ARM),
+                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_DISARM,CONSTANTS.CMD_DISARM),
+                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_ARM_PARTIALLY,CONSTANTS.CMD_ARM_STAY)
             };
 
             _OutputCM = new Collection<MapAlarmContextMenu>()
             {
-                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_ACTIVATE,"ACTIVATE_OUTPUT"),
-                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_DEACTIVATE,"DEACTIVATE_OUTPUT")
+                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_ACTIVATE,CONSTANTS.CMD_ACTIVATE_OUTPUT),
+                new MapAlarmContextMenu(ZalraLia.Properties.strings.CMD_MENU_DEACTIVATE,CONSTANTS.CMD_DEACTIVATE_OUTPUT)
             };
 
 
@@ -561,7 +561,7 @@ namespace ZalraLia
                 [ZalraLiaPanelIntrusionKind.ToString().ToUpperInvariant()] = ZalraLia.Properties.strings.DIC_PANELS,
                 [ZalraLiaZoneKind.ToString().ToUpperInvariant()] = ZalraLia.Properties.strings.DIC_ZONES,
 
-                ["BYPASS"] = ZalraLia.Properties.strings.CMD_MENU_BYPASS,
+                [CONSTANTS.CMD_BYPASS] = ZalraLia.Properties.strings.CMD_MENU_BYPASS,
 
             };
             System.Threading.Thread.CurrentThread.CurrentUICulture = backgroundCulture;

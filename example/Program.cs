@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using TORDABEX.Ralnotix.Common.Definitions;
 using VideoOS.Platform;
 using VideoOS.Platform.Admin;
 using VideoOS.Platform.Background;
@@ -42,10 +43,10 @@ namespace ZalraLiaHost
             if (entorno == EnvironmentType.Service)
             {
                 Item panel = new Item(EnvironmentManager.Instance.MasterSite.ServerId, Guid.Empty, Guid.NewGuid(), args[1], FolderType.No, definicion.ItemNodes[0].Kind);
-                panel.Properties["IPAddress"] = args[2];
-                panel.Properties["Port"] = args[3];
-                panel.Properties["RemoteAccessCode"] = args[4];
-                panel.Properties["Enabled"] = "Yes";
+                panel.Properties[PROPERTY_NAMES.IP_ADDRESS] = args[2];
+                panel.Properties[PROPERTY_NAMES.PORT] = args[3];
+                panel.Properties[PROPERTY_NAMES.REMOTE_ACCESS_CODE] = args[4];
+                panel.Properties[PROPERTY_NAMES.ENABLED] = "Yes";
                 Configuration.Instance.SaveItemConfiguration(definicion.Id, panel);
                 List<BackgroundPlugin> fondo = definicion.BackgroundPlugins.Where(b => b.TargetEnvironments.Contains(EnvironmentType.Service)).ToList();
                 fondo.ForEach(b => b.Init());

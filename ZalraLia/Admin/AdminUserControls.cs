@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
+using TORDABEX.Ralnotix.Common.Definitions;
 using VideoOS.Platform;
 using ZalraLia.Properties;
 
@@ -48,7 +49,7 @@ namespace ZalraLia.Admin
         internal void UpdateItem(Item item)
         {
             item.Name = DisplayName;
-            item.Properties["Enabled"] = checkBoxEnabled.Checked ? "Yes" : "No";
+            item.Properties[PROPERTY_NAMES.ENABLED] = checkBoxEnabled.Checked ? "Yes" : "No";
         }
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using TORDABEX.Core;
+using TORDABEX.Ralnotix.Common.Definitions;
 using VideoOS.Platform;
 using VideoOS.Platform.Admin;
 using VideoOS.Platform.Messaging;
@@ -48,7 +49,7 @@ namespace ZalraLia.Admin
             Item item = GetItem(destination);
             string orden = OrderOf(message.Data as string);
             if (item == null || orden == null || item.GetParent() == null) return null;
-            string texto = orden + "|" + item.GetParent().Properties["IPAddress"] + "|" + int.Parse(item.Name.Substring(1, NumberLength));
+            string texto = orden + "|" + item.GetParent().Properties[PROPERTY_NAMES.IP_ADDRESS] + "|" + int.Parse(item.Name.Substring(1, NumberLength));
             Globals.LogIt(false, GetType().Name, "Map command: " + texto, 2);
             MessageCommunicationManager.Start(EnvironmentManager.Instance.MasterSite.ServerId);
             MessageCommunicationManager.Get(EnvironmentManager.Instance.MasterSite.ServerId).TransmitMessage(new Message(ZalraLiaDefinition.SC_EnviarComando) { Data = texto }, null, null, null);
@@ -93,7 +94,7 @@ namespace ZalraLia.Admin
         {
             if (_item == null || _userControl == null) return true;
             UpdateItem(_item);
-            _item.Enabled = _item.Properties.ContainsKey("Enabled") && _item.Properties["Enabled"] == "Yes";
+            _item.Enabled = _item.Properties.ContainsKey(PROPERTY_NAMES.ENABLED) && _item.Properties[PROPERTY_NAMES.ENABLED] == "Yes";
             Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, _item);
             return true;
         }

@@ -52,9 +52,9 @@ namespace ZalraLia.Admin
         {
             textBoxName.Text = item.Name;
             _item = item;
-            if (item.Properties.ContainsKey("Enabled"))
+            if (item.Properties.ContainsKey(PROPERTY_NAMES.ENABLED))
             {
-                this.IsEnabled = (item.Properties["Enabled"] == "Yes");
+                this.IsEnabled = (item.Properties[PROPERTY_NAMES.ENABLED] == "Yes");
             }
 
             
@@ -187,8 +187,8 @@ namespace ZalraLia.Admin
         {
             item.Name = DisplayName;
             // "Yes"/"No" is the same encoding FillContent reads back.
-            item.Properties["Enabled"] = checkBoxEnabled.Checked ? "Yes" : "No";
-            item.Properties["DetectorType"] = GetType((string)comboBoxZoneType.SelectedItem);
+            item.Properties[PROPERTY_NAMES.ENABLED] = checkBoxEnabled.Checked ? "Yes" : "No";
+            item.Properties[PROPERTY_NAMES.DETECTOR_TYPE] = GetType((string)comboBoxZoneType.SelectedItem);
             // Visible reads false while TypeModelGroup is hidden. So when typemodels.json has no
             // "Zone" entry, any stored DeviceType and ModelType are removed rather than kept.
             if (comboBoxZoneType.Visible)

@@ -10,6 +10,7 @@ using VideoOS.Platform.Messaging;
 using VideoOS.Platform.Data;
 
 using TORDABEX.Core;
+using TORDABEX.Ralnotix.Common.Commands;
 using TORDABEX.Ralnotix.Common.Entities;
 using TORDABEX.Ralnotix.Common.Entities.Panels;
 using TORDABEX.Ralnotix.Common.Definitions;
@@ -127,46 +128,46 @@ namespace ZalraLia.Background
                     IntrusionPanel panel = _paneles[IP];
                     switch (orden)
                     {
-                        case "ARM":
+                        case CONSTANTS.CMD_ARM:
                             int i = int.Parse(valor);
                             panel.ArmarParticion(i);
                             break;
-                        case "ARM_STAY":
+                        case CONSTANTS.CMD_ARM_STAY:
                             i = int.Parse(valor);
                             panel.ArmarParticionStay(i);
                             break;
-                        case "DISARM":
+                        case CONSTANTS.CMD_DISARM:
                             i = int.Parse(valor);
                             panel.DesarmarParticion(i);
                             break;
-                        case "BYPASS":
+                        case CONSTANTS.CMD_BYPASS:
                             int zona = int.Parse(valor);
                             panel.AnularZona(zona);
                             break;
-                        case "ARM_ALL":
+                        case CONSTANTS.CMD_ARM_ALL:
                             panel.ArmarTodo();
                             break;
-                        case "ARM_STAY_ALL":
+                        case CONSTANTS.CMD_ARM_STAY_ALL:
                             panel.ArmarTodoStay();
                             break;
-                        case "DISARM_ALL":
+                        case CONSTANTS.CMD_DISARM_ALL:
                             panel.DesarmarTodo();
                             break;
-                        case "LOG_LAST":
+                        case CONSTANTS.CMD_LOG_LAST:
                             int numEventos = int.Parse(valor);
                             panel.PedirLog(numEventos);
                             break;
-                        case "LOG_FROM":
+                        case CONSTANTS.CMD_LOG_FROM:
                             DateTime fecha = DateTime.Parse(valor);
                             panel.PedirLog(fecha);
                             break;
-                        case "SET_TIME":
+                        case CONSTANTS.CMD_SYNCRONIZE:
                             panel.PonerEnHora();
                             break;
-                        case "ACTIVATE_OUTPUT":
+                        case CONSTANTS.CMD_ACTIVATE_OUTPUT:
                             panel.ActivarSalida(int.Parse(valor));
                             break;
-                        case "DEACTIVATE_OUTPUT":
+                        case CONSTANTS.CMD_DEACTIVATE_OUTPUT:
                             panel.DesactivarSalida(int.Parse(valor));
                             break;
                     }
@@ -416,11 +417,11 @@ namespace ZalraLia.Background
                         if (it.Enabled)
                         {
                             Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", "Configurando y conectando con el panel " + it.Name, 2);
-                            if (it.Properties.ContainsKey("IPAddress") && it.Properties.ContainsKey("Port") && !_paneles.ContainsKey(it.Properties["IPAddress"]))
+                            if (it.Properties.ContainsKey(PROPERTY_NAMES.IP_ADDRESS) && it.Properties.ContainsKey(PROPERTY_NAMES.PORT) && !_paneles.ContainsKey(it.Properties[PROPERTY_NAMES.IP_ADDRESS]))
                             {
                                 Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", "Item " + it.Name + ": hemos pasado el filtro.", 2);
 
-                                IntrusionPanel panel = new IntrusionPanel(it.Name.Trim(), it.Properties["IPAddress"].Trim(), it.Properties["Port"].Trim(), "9999", it.Properties["RemoteAccessCode"].Trim(), 0xa001);
+                                IntrusionPanel panel = new IntrusionPanel(it.Name.Trim(), it.Properties[PROPERTY_NAMES.IP_ADDRESS].Trim(), it.Properties[PROPERTY_NAMES.PORT].Trim(), "9999", it.Properties[PROPERTY_NAMES.REMOTE_ACCESS_CODE].Trim(), 0xa001);
                                 panel.ErrorOcurrido += new IntrusionPanel.ErrorEventHandler(Panel_ErrorOcurrido);
                                 panel.LogMessage += new IntrusionPanel.LogMessageEventHandler(Panel_LogMessage);
                                 panel.ConfiguracionParticiones += new IntrusionPanel.ConfiguracionParticionesEventHandler(Panel_ConfiguracionParticiones);
@@ -470,7 +471,7 @@ namespace ZalraLia.Background
                     bool existeItem = false;
                     for (int j = 0; j < items.Length; j++)
                     {
-                        if (items[j].Properties["IPAddress"] == panels[i].DireccionIP && items[j].Enabled)
+                        if (items[j].Properties[PROPERTY_NAMES.IP_ADDRESS] == panels[i].DireccionIP && items[j].Enabled)
                             existeItem = true;
                     }
 
@@ -524,11 +525,11 @@ namespace ZalraLia.Background
                     if (it.Enabled)
                     {
                         Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", "Configurando y conectando con el panel " + it.Name, 2);
-                        if (it.Properties.ContainsKey("IPAddress") && it.Properties.ContainsKey("Port") && !_paneles.ContainsKey(it.Properties["IPAddress"]))
+                        if (it.Properties.ContainsKey(PROPERTY_NAMES.IP_ADDRESS) && it.Properties.ContainsKey(PROPERTY_NAMES.PORT) && !_paneles.ContainsKey(it.Properties[PROPERTY_NAMES.IP_ADDRESS]))
                         {
                             Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", "Item " + it.Name + ": hemos pasado el filtro.", 2);
 
-                            IntrusionPanel panel = new IntrusionPanel(it.Name.Trim(), it.Properties["IPAddress"].Trim(), it.Properties["Port"].Trim(), "9999", it.Properties["RemoteAccessCode"].Trim(), 0xa001);
+                            IntrusionPanel panel = new IntrusionPanel(it.Name.Trim(), it.Properties[PROPERTY_NAMES.IP_ADDRESS].Trim(), it.Properties[PROPERTY_NAMES.PORT].Trim(), "9999", it.Properties[PROPERTY_NAMES.REMOTE_ACCESS_CODE].Trim(), 0xa001);
                             panel.ErrorOcurrido += new IntrusionPanel.ErrorEventHandler(Panel_ErrorOcurrido);
                             panel.LogMessage += new IntrusionPanel.LogMessageEventHandler(Panel_LogMessage);
                             panel.ConfiguracionParticiones += new IntrusionPanel.ConfiguracionParticionesEventHandler(Panel_ConfiguracionParticiones);
@@ -575,7 +576,7 @@ namespace ZalraLia.Background
                 bool existeItem = false;
                 for (int j = 0; j < items.Length; j++)
                 {
-                    if (items[j].Properties["IPAddress"] == panels[i].DireccionIP && items[j].Enabled)
+                    if (items[j].Properties[PROPERTY_NAMES.IP_ADDRESS] == panels[i].DireccionIP && items[j].Enabled)
                         existeItem = true;
                 }
 
@@ -612,7 +613,7 @@ namespace ZalraLia.Background
             Item parentItem = null;
             foreach (Item item in configItems)
             {
-                if (item.Properties["IPAddress"] == ((IntrusionPanel)sender).DireccionIP)
+                if (item.Properties[PROPERTY_NAMES.IP_ADDRESS] == ((IntrusionPanel)sender).DireccionIP)
                     parentItem = item;
             }
 
@@ -660,7 +661,7 @@ namespace ZalraLia.Background
             Item parentItem = null;
             foreach (Item item in configItems)
             {
-                if (item.Properties["IPAddress"] == ((IntrusionPanel)sender).DireccionIP)
+                if (item.Properties[PROPERTY_NAMES.IP_ADDRESS] == ((IntrusionPanel)sender).DireccionIP)
                     parentItem = item;
             }
 
@@ -752,7 +753,7 @@ namespace ZalraLia.Background
             Item parentItem = null;
             foreach (Item item in configItems)
             {
-                if (item.Properties["IPAddress"] == ((IntrusionPanel)sender).DireccionIP)
+                if (item.Properties[PROPERTY_NAMES.IP_ADDRESS] == ((IntrusionPanel)sender).DireccionIP)
                     parentItem = item;
             }
 
@@ -950,7 +951,7 @@ namespace ZalraLia.Background
                     Item parentItem = null;
                     foreach (Item item in configItems)
                     {
-                        if (item.Properties["IPAddress"] == ((IntrusionPanel)sender).DireccionIP)
+                        if (item.Properties[PROPERTY_NAMES.IP_ADDRESS] == ((IntrusionPanel)sender).DireccionIP)
                             parentItem = item;
                     }
                     Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreZonaRecibido - Hemos pasado el foreach de los paneles", 2);
@@ -1010,7 +1011,7 @@ namespace ZalraLia.Background
                     Item parentItem = null;
                     foreach (Item item in configItems)
                     {
-                        if (item.Properties["IPAddress"] == ((IntrusionPanel)sender).DireccionIP)
+                        if (item.Properties[PROPERTY_NAMES.IP_ADDRESS] == ((IntrusionPanel)sender).DireccionIP)
                             parentItem = item;
                     }
                     Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreParticionRecibido - Hemos pasado el foreach de los paneles", 2);
@@ -1070,7 +1071,7 @@ namespace ZalraLia.Background
                     Item parentItem = null;
                     foreach (Item item in configItems)
                     {
-                        if (item.Properties["IPAddress"] == ((IntrusionPanel)sender).DireccionIP)
+                        if (item.Properties[PROPERTY_NAMES.IP_ADDRESS] == ((IntrusionPanel)sender).DireccionIP)
                             parentItem = item;
                     }
                     Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreSalidaRecibido - Hemos pasado el foreach de los paneles", 2);
@@ -1138,7 +1139,7 @@ namespace ZalraLia.Background
             bool encontrado = false;
             for (int i = 0; i < items.Length && !encontrado; i++)
             {
-                if (items[i].Properties["IPAddress"] == direccionIP)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == direccionIP)
                 {
                     panelItem = items[i];
                     encontrado = true;
@@ -1170,29 +1171,28 @@ namespace ZalraLia.Background
                     switch (estado)
                     {
                         case "Z_ARMED":
-                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.ARMED, RalnotixExtensions.GetProperty(zoneItem, "DetectorType"));
+                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.ARMED, RalnotixExtensions.GetProperty(zoneItem, PROPERTY_NAMES.DETECTOR_TYPE));
                             break;
                         case "Z_BYPASSED":
-                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.BYPASSED, RalnotixExtensions.GetProperty(zoneItem, "DetectorType"));
-                            descripcionUnbypass = ZalraLia.Properties.strings.CMD_MENU_UNBYPASS;
+                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.BYPASSED, RalnotixExtensions.GetProperty(zoneItem, PROPERTY_NAMES.DETECTOR_TYPE));
                             break;
                         case "Z_IN_ALARM":
-                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.INALARM, RalnotixExtensions.GetProperty(zoneItem, "DetectorType"));
+                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.INALARM, RalnotixExtensions.GetProperty(zoneItem, PROPERTY_NAMES.DETECTOR_TYPE));
                             break;
                         case "Z_OPEN":
-                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.OPEN, RalnotixExtensions.GetProperty(zoneItem, "DetectorType"));
+                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.OPEN, RalnotixExtensions.GetProperty(zoneItem, PROPERTY_NAMES.DETECTOR_TYPE));
                             break;
                         case "Z_READY":
-                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.READY, RalnotixExtensions.GetProperty(zoneItem, "DetectorType"));
+                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.READY, RalnotixExtensions.GetProperty(zoneItem, PROPERTY_NAMES.DETECTOR_TYPE));
                             break;
                         case "Z_TAMPER":
-                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.TAMPER, RalnotixExtensions.GetProperty(zoneItem, "DetectorType"));
+                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.TAMPER, RalnotixExtensions.GetProperty(zoneItem, PROPERTY_NAMES.DETECTOR_TYPE));
                             break;
                         case "Z_TROUBLE":
-                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.TROUBLE, RalnotixExtensions.GetProperty(zoneItem, "DetectorType"));
+                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.TROUBLE, RalnotixExtensions.GetProperty(zoneItem, PROPERTY_NAMES.DETECTOR_TYPE));
                             break;
                         default:
-                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.UNKNOWN, RalnotixExtensions.GetProperty(zoneItem, "DetectorType"));
+                            mapIconKey = RalnotixIconManager.GetZoneIconGuid(ZoneStatus.UNKNOWN, RalnotixExtensions.GetProperty(zoneItem, PROPERTY_NAMES.DETECTOR_TYPE));
                             break;
                     }
                     RalnotixIconManager.SetIconByItemStatus(zoneItem, estado, mapIconKey, "Zone");
@@ -1209,7 +1209,7 @@ namespace ZalraLia.Background
             bool encontrado = false;
             for (int i = 0; i < items.Length && !encontrado; i++)
             {
-                if (items[i].Properties["IPAddress"] == direccionIP)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == direccionIP)
                 {
                     panelItem = items[i];
                     encontrado = true;
@@ -1282,7 +1282,7 @@ namespace ZalraLia.Background
             bool encontrado = false;
             for (int i = 0; i < items.Length && !encontrado; i++)
             {
-                if (items[i].Properties["IPAddress"] == direccionIP)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == direccionIP)
                 {
                     panelItem = items[i];
                     encontrado = true;
@@ -1349,7 +1349,7 @@ namespace ZalraLia.Background
             Item it = null;
             for (int i = 0; i < items.Length; i++)
             {
-                if (items[i].Properties["IPAddress"] == ip)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == ip)
                 {
                     it = items[i];
                 }
@@ -1429,7 +1429,7 @@ namespace ZalraLia.Background
             Item it = null;
             for (int i = 0; i < items.Length; i++)
             {
-                if (items[i].Properties["IPAddress"] == direccionIP)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == direccionIP)
                 {
                     it = items[i];
                 }
@@ -1502,7 +1502,7 @@ namespace ZalraLia.Background
             Item it = null;
             for (int i = 0; i < items.Length; i++)
             {
-                if (items[i].Properties["IPAddress"] == direccionIP)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == direccionIP)
                 {
                     it = items[i];
                 }
@@ -1583,7 +1583,7 @@ namespace ZalraLia.Background
             Item it = null;
             for (int i = 0; i < items.Length; i++)
             {
-                if (items[i].Properties["IPAddress"] == direccionIP)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == direccionIP)
                 {
                     it = items[i];
                 }
@@ -1658,7 +1658,7 @@ namespace ZalraLia.Background
             Item it = null;
             for (int i = 0; i < items.Length; i++)
             {
-                if (items[i].Properties["IPAddress"] == direccionIP)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == direccionIP)
                 {
                     it = items[i];
                 }
@@ -1730,7 +1730,7 @@ namespace ZalraLia.Background
             Item it = null;
             for (int i = 0; i < items.Length; i++)
             {
-                if (items[i].Properties["IPAddress"] == itemKey)
+                if (items[i].Properties[PROPERTY_NAMES.IP_ADDRESS] == itemKey)
                 {
                     it = items[i];
                 }
@@ -1828,7 +1828,7 @@ namespace ZalraLia.Background
         internal void SendCommand(Item itemDestino, string comando)
         {
             Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", "Llamada a SendCommand", 2);
-            string IP = itemDestino.Properties["IPAddress"];
+            string IP = itemDestino.Properties[PROPERTY_NAMES.IP_ADDRESS];
             Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", "IP del Item destino: " + IP, 2);
             if (_paneles.ContainsKey(IP))
             {
@@ -1844,11 +1844,11 @@ namespace ZalraLia.Background
             string IP = "";
             if (item.FQID.Kind == Identifiers.RalnotixPanelIntrusionKind)
             {
-                IP = item.Properties["IPAddress"];
+                IP = item.Properties[PROPERTY_NAMES.IP_ADDRESS];
             }
             else if (item.FQID.Kind == ZalraLiaDefinition.ZalraLiaPartitionKind || item.FQID.Kind == ZalraLiaDefinition.ZalraLiaZoneKind || item.FQID.Kind == ZalraLiaDefinition.ZalraLiaOutputKind)
             {
-                IP = item.GetParent().Properties["IPAddress"];
+                IP = item.GetParent().Properties[PROPERTY_NAMES.IP_ADDRESS];
             }
             Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", "IP del Item destino: " + IP, 2);
             if (_paneles.ContainsKey(IP))
@@ -1859,13 +1859,13 @@ namespace ZalraLia.Background
                 {
                     switch (comando)
                     {
-                        case "ARM":
+                        case Control.CMD_ARMAR:
                             panel.ArmarTodo();
                             break;
-                        case "DISARM":
+                        case Control.CMD_DESARMAR:
                             panel.DesarmarTodo();
                             break;
-                        case "STAY":
+                        case Control.CMD_ARMAR_STAY:
                             panel.ArmarTodoStay();
                             break;
                     }
@@ -1875,13 +1875,13 @@ namespace ZalraLia.Background
                     int particion = int.Parse(item.Name.Substring(1, 2));
                     switch (comando)
                     {
-                        case "ARM":
+                        case Control.CMD_ARMAR:
                             panel.ArmarParticion(particion);
                             break;
-                        case "DISARM":
+                        case Control.CMD_DESARMAR:
                             panel.DesarmarParticion(particion);
                             break;
-                        case "STAY":
+                        case Control.CMD_ARMAR_STAY:
                             panel.ArmarParticionStay(particion);
                             break;
                     }
@@ -1896,7 +1896,7 @@ namespace ZalraLia.Background
                             Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", $"Command: {comando}. Anular={valor}. " + $"Zone={numZona}. Status={panel.Zonas[numZona].Status}", 2);
                         else
                             Globals.LogIt(false, " > ZalraLiaBackgroundPlugin", $"Command: {comando}. Anular={valor}. " + $"Zone={numZona}. No key found.", 2);
-                        if (comando != "ZBYPAS")
+                        if (comando != Control.CMD_ANULAR)
                             return;
 
                         if (valor)
@@ -1924,7 +1924,7 @@ namespace ZalraLia.Background
                     int numSalida;
                     if (int.TryParse(item.Name.Substring(1, 3), out numSalida))
                     {
-                        if (comando != "ACTUO")
+                        if (comando != Control.CMD_ACTIVAR)
                             return;
                         if (panel.Salidas.ContainsKey(numSalida))
                         {

@@ -7,6 +7,7 @@ using TORDABEX.Core;
 using System.Globalization;
 using System.Threading;
 using ZalraLia.Background;
+using TORDABEX.Ralnotix.Common.Commands;
 using TORDABEX.Ralnotix.Common.Definitions;
 using ZalraLia.Properties;
 
@@ -49,7 +50,7 @@ namespace ZalraLia.Background
                     // expected to be of the kind declared for this action in GetActionDefinitions.
                     Item item = Configuration.Instance.GetItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, ZalraLiaDefinition.ZalraLiaPanelIntrusionKind, actionItem.ObjectId);
                     Globals.LogIt(false, " > ZalraLiaBackgroundPluginActionManager", "    La Acción es ARMAR TODO en " + item.Name, 2);
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "ARM", false);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_ARMAR, false);
                 }
             }
 
@@ -59,7 +60,7 @@ namespace ZalraLia.Background
                 {
                     Item item = Configuration.Instance.GetItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, ZalraLiaDefinition.ZalraLiaPanelIntrusionKind, actionItem.ObjectId);
                     Globals.LogIt(false, " > ZalraLiaBackgroundPluginActionManager", "    La Acción es DESARMAR TODO en " + item.Name, 2);
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "DISARM", false);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_DESARMAR, false);
 
                 }
             }
@@ -73,7 +74,7 @@ namespace ZalraLia.Background
                     // Perimeter arming of a whole panel sends the same STAY command as partial
                     // arming of a partition. Which one applies depends on the item kind that is
                     // looked up.
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "STAY", false);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_ARMAR_STAY, false);
 
                 }
             }
@@ -87,7 +88,7 @@ namespace ZalraLia.Background
                     // DISARM and STAY strings then go to the panel through a partition item.
                     Item item = Configuration.Instance.GetItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, ZalraLiaDefinition.ZalraLiaPartitionKind, actionItem.ObjectId);
                     Globals.LogIt(false, " > ZalraLiaBackgroundPluginActionManager", "    La Acción es ARMAR en " + item.Name, 2);
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "ARM", false);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_ARMAR, false);
 
                 }
             }
@@ -98,7 +99,7 @@ namespace ZalraLia.Background
                 {
                     Item item = Configuration.Instance.GetItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, ZalraLiaDefinition.ZalraLiaPartitionKind, actionItem.ObjectId);
                     Globals.LogIt(false, " > ZalraLiaBackgroundPluginActionManager", "    La Acción es DESARMAR en " + item.Name, 2);
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "DISARM", false);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_DESARMAR, false);
 
                 }
             }
@@ -110,7 +111,7 @@ namespace ZalraLia.Background
                     Item item = Configuration.Instance.GetItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, ZalraLiaDefinition.ZalraLiaPartitionKind, actionItem.ObjectId);
                     Globals.LogIt(false, " > ZalraLiaBackgroundPluginActionManager", "    La Acción es ARMAR PARCIALMENTE en " + item.Name, 2);
                     // This is STAY again, sent to a partition item instead of a panel item.
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "STAY", false);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_ARMAR_STAY, false);
 
                 }
             }
@@ -124,7 +125,7 @@ namespace ZalraLia.Background
                     // Bypass and restore send the same ZBYPAS command. Only the flag differs: true
                     // here bypasses the zone, and false in the restore branch puts the zone back
                     // in service.
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "ZBYPAS", true);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_ANULAR, true);
 
                 }
             }
@@ -136,7 +137,7 @@ namespace ZalraLia.Background
                     Item item = Configuration.Instance.GetItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, ZalraLiaDefinition.ZalraLiaZoneKind, actionItem.ObjectId);
                     Globals.LogIt(false, " > ZalraLiaBackgroundPluginActionManager", "    La Acción es RESTABLECER en " + item.Name, 2);
                     // This is the same command as the bypass branch, with the flag set to false.
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "ZBYPAS", false);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_ANULAR, false);
 
                 }
             }
@@ -149,7 +150,7 @@ namespace ZalraLia.Background
                     Globals.LogIt(false, " > ZalraLiaBackgroundPluginActionManager", "    La Acción es ACTIVAR en " + item.Name, 2);
                     // Activate and deactivate share the ACTUO command, and the flag selects the
                     // state. Output commands and zone commands are the only ones that pass true.
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "ACTUO", true);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_ACTIVAR, true);
 
                 }
             }
@@ -161,7 +162,7 @@ namespace ZalraLia.Background
                     Item item = Configuration.Instance.GetItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, ZalraLiaDefinition.ZalraLiaOutputKind, actionItem.ObjectId);
                     Globals.LogIt(false, " > ZalraLiaBackgroundPluginActionManager", "    La Acción es DESACTIVAR en " + item.Name,2);
                     // This is the same command as the activate branch, with the flag set to false.
-                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, "ACTUO", false);
+                    _definition.ZalraLiaBackgroundPlugin.EnviarComandoPanel(item, Control.CMD_ACTIVAR, false);
 
                 }
             }
