@@ -3,7 +3,7 @@ namespace ZalraLia
     using VideoOS.Platform;
 
     /// <summary>
-    /// Сontains extension of the Ralnotix.
+    /// Contains extension of the Ralnotix.
     /// </summary>
     internal static class RalnotixExtensions
     {

@@ -587,31 +587,31 @@ namespace ZalraLia
                 {
                     // This lookup depends only on kv.Key, yet it runs again for every event in the
                     // list. The result is the same each time.
-                    List<string> TypeModelEvens = TypeModelEvents(models, kv.Key);
-                    Globals.LogIt(false, "TypeModelEvents", $"--> {kv.Key} KIND COUNT:{TypeModelEvens.Count}");
+                    List<string> typeModelEvents = TypeModelEvents(models, kv.Key);
+                    Globals.LogIt(false, "TypeModelEvents", $"--> {kv.Key} KIND COUNT:{typeModelEvents.Count}");
                     
-                    foreach (var model in TypeModelEvens)
+                    foreach (var model in typeModelEvents)
                     {
                         // The event name is prefixed to "kind_model". For example, event "Alarm",
                         // kind "Zone" and model "X1" give "Alarm_Zone_X1". The same string is used
                         // both for the icon id and for the icon file lookup.
                         string combo = (string)tipo + "_" + model;
-                        Guid icondid = Globals.GetUIDFromString(combo);
+                        Guid iconId = Globals.GetUIDFromString(combo);
                         // When two combinations hash to an id that is already present, the first
                         // icon loaded is kept. Any later combination with that id is never loaded.
-                        if (!stateIcon.ContainsKey(icondid))
+                        if (!stateIcon.ContainsKey(iconId))
                         {
                             Icon fileIcon = Globals.GetPic(combo, null, "", false);
                             // A combination with no matching icon file is only logged. No entry is
                             // added, so callers fall back to their default icon.
                             if (fileIcon != null)
                             {
-                                stateIcon.Add(icondid, fileIcon);
-                                Globals.LogIt(false, "GetStatesDictionary", $"Icon {combo} mapped to {icondid.ToString()}");
+                                stateIcon.Add(iconId, fileIcon);
+                                Globals.LogIt(false, "GetStatesDictionary", $"Icon {combo} mapped to {iconId.ToString()}");
                             }
                             else
                             {
-                                Globals.LogIt(false, "GetStatesDictionary", $"NOT FOUND ICON: {combo}#{icondid.ToString()}");
+                                Globals.LogIt(false, "GetStatesDictionary", $"NOT FOUND ICON: {combo}#{iconId.ToString()}");
                             }
                         }
                     }
@@ -679,16 +679,16 @@ namespace ZalraLia
                     // ModelType may be empty, which gives a key ending in "_". For example,
                     // "Alarm" with DeviceType "Zone" and no model hashes "Alarm_Zone_", and that
                     // string can never match a key built from the model file.
-                    Guid icon_did =
+                    Guid iconId =
                         Globals.GetUIDFromString(estado + "_" + devicetype + "_" + modelType);
                     
                     // This reloads typemodels.json and icon files on every call, so a file changed
                     // on disk takes effect at the next status update. Each call also allocates new
                     // Icon objects, which are disposed before it returns.
                     Dictionary<Guid, Icon> allIcons = RalnotixIconManager.GetStatesDictionary();
-                    if (!allIcons.ContainsKey(icon_did))
+                    if (!allIcons.ContainsKey(iconId))
                     {
-                        Globals.LogIt(false, "SetMapIcon", "Not found " + estado + "_" + devicetype + "_" + modelType + "#" + icon_did.ToString());
+                        Globals.LogIt(false, "SetMapIcon", "Not found " + estado + "_" + devicetype + "_" + modelType + "#" + iconId.ToString());
                         // Falling back to def means an unknown device still gets the built-in
                         // per-kind icon rather than no icon at all.
                         it.MapIconKey = def;
@@ -696,9 +696,9 @@ namespace ZalraLia
                         return;
                     }
                     
-                    Globals.LogIt(false, "SetMapIcon", "By item " + estado + "_" + devicetype + "_" + modelType + "#" + icon_did.ToString());
-                    it.MapIconKey = icon_did;
-                    Icon icon = allIcons[icon_did];
+                    Globals.LogIt(false, "SetMapIcon", "By item " + estado + "_" + devicetype + "_" + modelType + "#" + iconId.ToString());
+                    it.MapIconKey = iconId;
+                    Icon icon = allIcons[iconId];
                     // The tree icon is a bitmap copy of the map icon, because Item.Icon takes an
                     // Image.
                     it.Icon = icon.ToBitmap();

@@ -103,7 +103,7 @@ namespace ZalraLia
         static ZalraLiaDefinition()
         {
             _topTreeNodeImage = ZalraLia.Properties.Resources.logoTORDABEX_letras_peq;
-            _PanelTreeNodeImage = new Icon(ZalraLia.Properties.Resources.PanelMap, 16, 16).ToBitmap(); ;
+            _PanelTreeNodeImage = new Icon(ZalraLia.Properties.Resources.PanelMap, 16, 16).ToBitmap();
             _PartitionTreeNodeImage = ZalraLia.Properties.Resources.logoTORDABEX_Circulo;
             _ZoneTreeNodeImage = new Icon(ZalraLia.Properties.Resources.ZoneMap, 16, 16).ToBitmap();
             _OutputTreeNodeImage = ZalraLia.Properties.Resources.SwitchOutput;
@@ -163,7 +163,6 @@ namespace ZalraLia
         {
             try
             {
-                string execonfigname = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 System.Configuration.Configuration config = ConfigurationManager.OpenExeConfiguration(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 string result = String.Empty;
                 // When the file has no app settings at all, result stays empty and the method
@@ -215,7 +214,7 @@ namespace ZalraLia
                 // The deviceeventsfile setting overrides the default path beside the plugin. Note
                 // that the log line shows the default path, not the overriding one.
                 DeviceEvents = global::TORDABEX.Core.Entities.Generic.FromFile(Globals.MySetting("deviceeventsfile", eventFilePath));
-                Globals.LogIt(false, " > ZalraLiaDefinition", $"DEVICE EVENTS file:{eventFilePath}:[{((Dictionary<string,object>)DeviceEvents).Count}]", 2);              
+                Globals.LogIt(false, " > ZalraLiaDefinition", $"DEVICE EVENTS file:{eventFilePath}:[{DeviceEvents.Count}]", 2);              
             }
             catch (Exception ex)
             {
@@ -252,17 +251,17 @@ namespace ZalraLia
 
             // Partition icons are keyed by state kind. Dictionary.Add throws on a repeated key, so
             // every partition kind Guid must be distinct.
-            Dictionary<Guid, Icon> d_z = RalnotixIconManager.GetZoneDictionary();
-            Dictionary<Guid, Icon> d_p = new Dictionary<Guid, Icon>();
-            d_p.Add(ZalraLiaPartitionKind, ZalraLia.Properties.Resources.Particion_Gris1);
-            d_p.Add(ZalraLiaPartitionInAlarmKind, ZalraLia.Properties.Resources.Particion_Roja1);
-            d_p.Add(ZalraLiaPartitionArmedKind, ZalraLia.Properties.Resources.Particion_Naranja1);
-            d_p.Add(ZalraLiaPartitionArmedPartiallyKind, ZalraLia.Properties.Resources.Particion_Verde_Naranja1);
-            d_p.Add(ZalraLiaPartitionNotReadyKind, ZalraLia.Properties.Resources.Particion_Rojo_Oscuro1);
-            d_p.Add(ZalraLiaPartitionReadyKind, ZalraLia.Properties.Resources.Particion_Verde1);
-            d_p.Add(ZalraLiaPartitionTroubleKind, ZalraLia.Properties.Resources.Particion_Amarillo1);
-            d_p.Add(ZalraLiaPartitionInProgressKind, ZalraLia.Properties.Resources.Particion_InProgress);
-            Dictionary<Guid, Icon> d_o = RalnotixIconManager.GetOutputDictionary();
+            Dictionary<Guid, Icon> zoneIcons = RalnotixIconManager.GetZoneDictionary();
+            Dictionary<Guid, Icon> partitionIcons = new Dictionary<Guid, Icon>();
+            partitionIcons.Add(ZalraLiaPartitionKind, ZalraLia.Properties.Resources.Particion_Gris1);
+            partitionIcons.Add(ZalraLiaPartitionInAlarmKind, ZalraLia.Properties.Resources.Particion_Roja1);
+            partitionIcons.Add(ZalraLiaPartitionArmedKind, ZalraLia.Properties.Resources.Particion_Naranja1);
+            partitionIcons.Add(ZalraLiaPartitionArmedPartiallyKind, ZalraLia.Properties.Resources.Particion_Verde_Naranja1);
+            partitionIcons.Add(ZalraLiaPartitionNotReadyKind, ZalraLia.Properties.Resources.Particion_Rojo_Oscuro1);
+            partitionIcons.Add(ZalraLiaPartitionReadyKind, ZalraLia.Properties.Resources.Particion_Verde1);
+            partitionIcons.Add(ZalraLiaPartitionTroubleKind, ZalraLia.Properties.Resources.Particion_Amarillo1);
+            partitionIcons.Add(ZalraLiaPartitionInProgressKind, ZalraLia.Properties.Resources.Particion_InProgress);
+            Dictionary<Guid, Icon> outputIcons = RalnotixIconManager.GetOutputDictionary();
 
 
             // The panel node must stay first in this list, because the Administration branch below
@@ -273,19 +272,19 @@ namespace ZalraLia
                         new ItemNode(ZalraLiaZoneKind, ZalraLiaPanelIntrusionKind, ZalraLia.Properties.strings.DIC_ZONE, _ZoneTreeNodeImage, ZalraLia.Properties.strings.DIC_ZONES, _ZoneTreeNodeImage, Category.AccessControl, true, ItemsAllowed.Many, new ZalraLiaZoneItemManager(ZalraLiaZoneKind))
                         {
                             SecurityActions = securityActions,
-                            MapIconDictionary = d_z,
+                            MapIconDictionary = zoneIcons,
                             ContextMenu = _ZoneCM                                
                         },
                         new ItemNode(ZalraLiaPartitionKind, ZalraLiaPanelIntrusionKind, ZalraLia.Properties.strings.DIC_PARTITION, _PartitionTreeNodeImage, ZalraLia.Properties.strings.DIC_PARTITIONS, _PartitionTreeNodeImage, Category.AccessControl, true, ItemsAllowed.Many, new ZalraLiaPartitionItemManager(ZalraLiaPartitionKind))
                         {
                             SecurityActions = securityActions,
-                            MapIconDictionary = d_p,
+                            MapIconDictionary = partitionIcons,
                             ContextMenu = _PartitionCM
                         },
                        new ItemNode(ZalraLiaOutputKind, ZalraLiaPanelIntrusionKind, ZalraLia.Properties.strings.DIC_OUTPUT, _OutputTreeNodeImage, ZalraLia.Properties.strings.DIC_OUTPUTS, _OutputTreeNodeImage, Category.AccessControl, true, ItemsAllowed.Many, new ZalraLiaOutputItemManager(ZalraLiaOutputKind))
                        {
                             SecurityActions = securityActions,
-                            MapIconDictionary = d_o,
+                            MapIconDictionary = outputIcons,
                             ContextMenu = _OutputCM
                        }
                     }, null )
@@ -534,7 +533,7 @@ namespace ZalraLia
         private ZalraLia.Background.ZalraLiaRuleActionManager _ZalraLiaRuleActionManager;
         private UserControl _treeNodeInofUserControl;
 
-        public override VideoOS.Platform.RuleAction.ActionManager ActionManager { get { return _ZalraLiaRuleActionManager as VideoOS.Platform.RuleAction.ActionManager; } }
+        public override VideoOS.Platform.RuleAction.ActionManager ActionManager { get { return _ZalraLiaRuleActionManager; } }
 
         internal static Image TreeNodeImage { get { return _PanelTreeNodeImage; } }
 

@@ -136,8 +136,7 @@ namespace ZalraLia.Admin
             this.itemPickerUserControl.KindUserSelectable = false;
             this.itemPickerUserControl.SingleSelect = false;
             this.itemPickerUserControl.ItemsSelectedChangedEvent +=
-                ItemPickerUserControl_ItemsSelectedChangedEven;
-            ;
+                ItemPickerUserControl_ItemsSelectedChangedEvent;
             this.itemPickerUserControl.ItemsToSelectFrom =
                 VideoOS.Platform.Configuration.Instance.GetItemsByKind(Kind.Camera);
             string cams = item.GetProperty("AssociatedCameras") ?? "";
@@ -145,7 +144,7 @@ namespace ZalraLia.Admin
 
         }
 
-        private void ItemPickerUserControl_ItemsSelectedChangedEven(object sender,
+        private void ItemPickerUserControl_ItemsSelectedChangedEvent(object sender,
             EventArgs e)
         {
             if (this.ConfigurationChangedByUser != null)

@@ -1080,30 +1080,30 @@ namespace ZalraLia.Background
                         Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreSalidaRecibido - parentItem != null", 2);
 
                         List<Item> hijos = parentItem.GetChildren();
-                        Item partitionItem = null;
+                        Item outputItem = null;
                         foreach (Item item in hijos)
                         {
                             if (item.Name.StartsWith(e.NombreSalida))
                             {
-                                partitionItem = item;
+                                outputItem = item;
                             }
                         }
                         Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreSalidaRecibido - Hemos pasado el foreach de las salidas", 2);
-                        if (partitionItem != null)
+                        if (outputItem != null)
                         {
-                            Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreSalidaRecibido - partitionItem != null", 2);
-                            if (partitionItem.Name != e.NombreSalida + " (" + e.Description + ")")
+                            Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreSalidaRecibido - outputItem != null", 2);
+                            if (outputItem.Name != e.NombreSalida + " (" + e.Description + ")")
                             {
                                 Item newOutputItem = new Item(EnvironmentManager.Instance.MasterSite.ServerId,
                                  parentItem.FQID.ObjectId,
-                                 partitionItem.FQID.ObjectId,
+                                 outputItem.FQID.ObjectId,
                                  e.NombreSalida + " (" + e.Description + ")",
                                 FolderType.No,
                                 ZalraLiaDefinition.ZalraLiaOutputKind);
                                 newOutputItem.MapIconKey = Identifiers.RalnotixOutputUnknownKind;
-                                newOutputItem.Enabled = partitionItem.Enabled;
-                                foreach (KeyValuePair<string, string> propiedad in partitionItem.Properties) newOutputItem.Properties[propiedad.Key] = propiedad.Value;
-                                Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, partitionItem);
+                                newOutputItem.Enabled = outputItem.Enabled;
+                                foreach (KeyValuePair<string, string> propiedad in outputItem.Properties) newOutputItem.Properties[propiedad.Key] = propiedad.Value;
+                                Configuration.Instance.DeleteItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, outputItem);
                                 Configuration.Instance.SaveItemConfiguration(ZalraLiaDefinition.ZalraLiaPluginId, newOutputItem);
                                 Globals.LogIt(false, " > > ZalraLiaBackgroundPlugin", "NombreSalidaRecibido - Hemos guardado la configuracion SaveItem()", 2);
                             }
@@ -1165,8 +1165,6 @@ namespace ZalraLia.Background
                 if (zoneItem != null)
                 {
                     Guid mapIconKey = ZalraLiaDefinition.ZalraLiaZoneKind;
-
-                    string descripcionUnbypass = ZalraLia.Properties.strings.CMD_MENU_BYPASS;
 
                     switch (estado)
                     {
@@ -1772,7 +1770,6 @@ namespace ZalraLia.Background
         #region "Alarmes"
         public static void SendAlarmToMilestone(Item it, EventHeader eh)
         {
-            string normalizedZoneName = it.Name;
             bool raiseAlarms = bool.Parse(RalnotixExtensions.GetProperty(it, "RaiseAlarms") ?? "false");
 
             Globals.LogIt(false, nameof(SendAlarmToMilestone), $"RaiseAlamrs?{raiseAlarms}", 2);
@@ -1784,11 +1781,8 @@ namespace ZalraLia.Background
 
             bool showCameras = bool.Parse(RalnotixExtensions.GetProperty(it, "ShowCameras") ?? "false");
 
-            List<Item> zoneAssociatedCamerasList = new List<Item>();
-
             string zoneAssociatedCamerasGuids = RalnotixExtensions.GetProperty(it, "AssociatedCameras") ?? "";
             List<Item> configCameras = GetAssociatedCameras(zoneAssociatedCamerasGuids);
-            EventSource es = new EventSource { FQID = it.FQID, Name = it.Name };
             ReferenceList rl = new ReferenceList();
 
             if (showCameras) rl.AddRange(configCameras.Select(e => new Reference { FQID = e?.FQID }));
@@ -1888,7 +1882,6 @@ namespace ZalraLia.Background
                 }
                 else if (item.FQID.Kind == ZalraLiaDefinition.ZalraLiaZoneKind)
                 {
-                    string IpPadre = item.GetParent().Properties["IPAddress"];
                     int numZona;
                     if (int.TryParse(item.Name.Substring(1, 3), out numZona))
                     {
@@ -1920,7 +1913,6 @@ namespace ZalraLia.Background
                 }
                 else if (item.FQID.Kind == ZalraLiaDefinition.ZalraLiaOutputKind)
                 {
-                    string IpPadre = item.GetParent().Properties["IPAddress"];
                     int numSalida;
                     if (int.TryParse(item.Name.Substring(1, 3), out numSalida))
                     {
