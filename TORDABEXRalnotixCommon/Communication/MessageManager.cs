@@ -171,10 +171,10 @@ namespace TORDABEX.Ralnotix.Common.Communication
                 LogHelper.Log(LogTarget.File, string.Format(" Socket is listening: LocalIP={0}, LocalPort={1}.", localIPAddress, localPort));
                 tmrReconectar.Stop();
 
-                LogHelper.Log(LogTarget.File, " Inicializando hilo EnviarMensajes en Conectar().");
                 // A second call keeps the sending thread that is still running.
                 if (SendingMessagesThread == null || !SendingMessagesThread.IsAlive)
                 {
+                    LogHelper.Log(LogTarget.File, " Inicializando hilo EnviarMensajes en Conectar().");
                     SendingMessagesThread = new Thread(new ThreadStart(SendMessages));
                     SendingMessagesThread.Start();
                 }
